@@ -7,6 +7,8 @@ using System.Data.Entity.ModelConfiguration.Conventions;
 using RelojChecador.DataAccess.Migrations;
 using RelojChecador.DataAccess.Entities;
 using System.Data.Entity.Migrations;
+// The Migrations namespace holds a migration class of the same name.
+using EmpleadoAsistencia = RelojChecador.DataAccess.Entities.EmpleadoAsistencia;
 
 namespace RelojChecador.DataAccess
 {
