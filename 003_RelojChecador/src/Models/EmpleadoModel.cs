@@ -159,6 +159,7 @@ namespace RelojChecador.Models
                 Nombre = this.Nombre,
                 ApellidoPaterno = this.ApellidoPaterno,
                 ApellidoMaterno = this.ApellidoMaterno,
+                EsActivo = this.EsActivo,
             };
         }
     }

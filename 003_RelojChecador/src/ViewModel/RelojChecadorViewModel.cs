@@ -814,33 +814,13 @@ namespace RelojChecador.ViewModel
         {
             try
             {
-                var rkInternational = Registry.CurrentUser.OpenSubKey(@"Software\Policies\Microsoft\Control Panel\International", true);
-
-                if (rkInternational == null)
+                // CreateSubKey opens the key for writing, creating it and its parents if missing.
+                using (var rkInternational = Registry.CurrentUser.CreateSubKey(@"Software\Policies\Microsoft\Control Panel\International"))
                 {
-                    var rkControlPanel = Registry.CurrentUser.OpenSubKey(@"Software\Policies\Microsoft\Control Panel", true);
-                    if (rkControlPanel == null)
-                    {
-                        var rkMicrosoft = Registry.CurrentUser.OpenSubKey(@"Software\Policies\Microsoft", true);
-                        if (rkMicrosoft != null)
-                        {
-                            rkMicrosoft.CreateSubKey("Control Panel");
-                            rkMicrosoft.OpenSubKey("Control Panel");
-                            rkMicrosoft.CreateSubKey("International");
-                            rkMicrosoft.OpenSubKey("International");
-                            if (enablePreventUserOverrides)
-                                rkMicrosoft.SetValue("PreventUserOverrides", 1, RegistryValueKind.DWord);
-                            else
-                                rkMicrosoft.SetValue("PreventUserOverrides", 0, RegistryValueKind.DWord);
-                        }
-                    }
+                    if (enablePreventUserOverrides)
+                        rkInternational.SetValue("PreventUserOverrides", 1, RegistryValueKind.DWord);
                     else
-                    {
-                        if (enablePreventUserOverrides)
-                            rkControlPanel.SetValue("PreventUserOverrides", 1, RegistryValueKind.DWord);
-                        else
-                            rkControlPanel.SetValue("PreventUserOverrides", 0, RegistryValueKind.DWord);
-                    }
+                        rkInternational.SetValue("PreventUserOverrides", 0, RegistryValueKind.DWord);
                 }
             }
             catch (Exception ex)
@@ -871,7 +851,7 @@ namespace RelojChecador.ViewModel
             // recorded.
             if (isTesting)
             {
-
+                double.TryParse(codigo, out id);
                 var empleado = _empleadoRepository.Get_CodigoGafet(id, ClienteId);
 
                 if (empleado == null)
@@ -978,6 +958,7 @@ namespace RelojChecador.ViewModel
             Properties.Settings.Default.UTC = this.UTC;
             Properties.Settings.Default.IsTrustedConnection = this.IsTrustedConnection;
             Properties.Settings.Default.Save();
+            PreventUserOverridesKey(this.DisableDateTimeChange);
             // Reloads the password from the box into PasswordSql for the test below. An empty
             // password is skipped by LoadParameters, so the previous value stays in PasswordSql.
             LoadParameters();
