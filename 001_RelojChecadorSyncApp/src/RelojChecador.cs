@@ -81,6 +81,8 @@ namespace RelojChecador.Sync.App
                 trayMenu = new System.Windows.Forms.ContextMenu();
                 // The tray menu's Salir item is the only path that really ends the process,
                 // through OnExit.
+                trayMenu.MenuItems.Add("Configuración", OnConfig);
+                trayMenu.MenuItems.Add("Sincronizar", OnSync);
                 trayMenu.MenuItems.Add("Salir", OnExit);
                 trayIcon.ContextMenu = trayMenu;
                 //Obtiene los datos del archivo config y los carga a las variables locales
@@ -252,7 +254,22 @@ namespace RelojChecador.Sync.App
 
         private void desvincularCuentaButton_Click(object sender, EventArgs e)
         {
-            MessageBox.Show("¿Estás seguro que deseas desvincular la cuenta asignada?", "Desvincular cuenta", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+            if (MessageBox.Show("¿Estás seguro que deseas desvincular la cuenta asignada?", "Desvincular cuenta", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
+            {
+                DesvincularCuenta();
+            }
+        }
+
+        /// <summary>
+        /// Removes the linked account and reloads it, so the label asks for one again.
+        /// </summary>
+        private void DesvincularCuenta()
+        {
+            if (_currentAccount != null)
+            {
+                _repository.DeleteAsync(_currentAccount._CurrentAccountInfoId).Wait();
+            }
+            GetCurrentAccount();
         }
 
         private void OnSync(object sender, EventArgs e)
@@ -697,12 +714,8 @@ namespace RelojChecador.Sync.App
                         //Escribiendo la conexión en el archivo fisíco de CNX.
                         Utils.WriteToFile(CNX_FILE_NAME, sb.ToString());
 
-                        // The registry policy is only written when the box is checked. Unchecking
-                        // it does not call DeshabilitarCambioFechaHora with false.
-                        if (deshabilitarCambioFechaHoraCheckBox.Checked)
-                        {
-                            DeshabilitarCambioFechaHora(deshabilitarCambioFechaHoraCheckBox.Checked);
-                        }
+                        // The registry policy follows the box: 1 when checked, 0 when unchecked.
+                        DeshabilitarCambioFechaHora(deshabilitarCambioFechaHoraCheckBox.Checked);
 
                         MessageBox.Show("Guardado con éxito", "Guardado", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     }
