@@ -41,7 +41,7 @@ namespace RelojChecador.DataAccess.Repository
             using (AppContext db = new AppContext())
             {
                 // The dates default to today only when both are missing. When just one is given,
-                // the other stays null inside the date filters.
+                // only that bound filters.
                 if (!fechaInicio.HasValue && !fechaFin.HasValue)
                 {
                     fechaInicio = DateTime.Now;
@@ -54,9 +54,13 @@ namespace RelojChecador.DataAccess.Repository
                    .Include("Empleado")
                    .Include("Sucursal")
                    .Include("EmpleadoMovimientoTipo")
-                   .Where(c => c.ClienteId == clienteId)
-                   .Where(p => DbFunctions.TruncateTime(p.Hora) >= DbFunctions.TruncateTime(fechaInicio))
-                   .Where(p => DbFunctions.TruncateTime(p.Hora) <= DbFunctions.TruncateTime(fechaFin));
+                   .Where(c => c.ClienteId == clienteId);
+
+                if (fechaInicio.HasValue)
+                    registros = registros.Where(p => DbFunctions.TruncateTime(p.Hora) >= DbFunctions.TruncateTime(fechaInicio));
+
+                if (fechaFin.HasValue)
+                    registros = registros.Where(p => DbFunctions.TruncateTime(p.Hora) <= DbFunctions.TruncateTime(fechaFin));
 
                 if (empleadoId.HasValue)
                     registros = registros.Where(p => p.EmpleadoId == empleadoId.Value);
@@ -70,7 +74,8 @@ namespace RelojChecador.DataAccess.Repository
                     registros = registros.Where(p => p.Empleado.PuestoId == puestoId.Value);
 
 
-                asistenciasEmpleados = registros.OrderByDescending(p => p.Hora).ToList();
+                var ordenados = registros.OrderByDescending(p => p.Hora);
+                asistenciasEmpleados = (noRegistros > 0 ? ordenados.Take(noRegistros) : ordenados).ToList();
 
 
             }

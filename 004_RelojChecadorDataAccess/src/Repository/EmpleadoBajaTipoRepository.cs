@@ -23,10 +23,9 @@ namespace RelojChecador.DataAccess.Repository
             {
                 using (AppContext db = new AppContext())
                 {
-                    // Client rows are returned whatever their IsDeleted value; only shared
-                    // defaults with a null ClienteId are filtered, and a null IsDeleted counts as
-                    // not deleted.
-                    qry = await db.EmpleadoBajaTipos.Where(p => (p.ClienteId == clienteId) || (p.ClienteId == null && (p.IsDeleted == false || p.IsDeleted == null) )).ToListAsync();
+                    // The client's rows and the shared defaults (null ClienteId), without deleted
+                    // ones; a null IsDeleted counts as not deleted.
+                    qry = await db.EmpleadoBajaTipos.Where(p => (p.ClienteId == clienteId || p.ClienteId == null) && (p.IsDeleted == false || p.IsDeleted == null)).ToListAsync();
                 }
             }
             catch (Exception ex)
@@ -84,9 +83,30 @@ namespace RelojChecador.DataAccess.Repository
             return result;
         }
 
-        public Task<int> DeleteAsync(int empleadoBajaTipoId, Guid clienteId)
+        /// <summary>
+        /// Marks the client's own reason as deleted; a shared or another client's row does not
+        /// match, and 0 is returned.
+        /// </summary>
+        public async Task<int> DeleteAsync(int empleadoBajaTipoId, Guid clienteId)
         {
-            throw new NotSupportedException();
+            int result = 0;
+            try
+            {
+                using (var db = new AppContext())
+                {
+                    var query = await db.EmpleadoBajaTipos.FirstOrDefaultAsync(p => p.EmpleadoBajaTipoId == empleadoBajaTipoId && p.ClienteId == clienteId);
+                    if (query != null)
+                    {
+                        query.IsDeleted = true;
+                        result = await db.SaveChangesAsync() > 0 ? empleadoBajaTipoId : 0;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError(ex.Message);
+            }
+            return result;
         }
 
         public async Task<EmpleadoBajaTipo> GetAsync(int id, Guid clienteId)

@@ -42,7 +42,8 @@ namespace RelojChecador.DataAccess.Repository
             {
                 using (AppContext db = new AppContext())
                 {                
-                    var objs = db.Empleados.SqlQuery("SELECT * FROM Empleado WHERE RowVersion > @version", new SqlParameter("version", rowVersion));                   
+                    var objs = db.Empleados.SqlQuery("SELECT * FROM Empleado WHERE RowVersion > @version", new SqlParameter("version", rowVersion));
+                    qry = (await objs.ToListAsync()).Where(p => p.ClienteId == clienteId).ToList();
                 }
             }
             catch (Exception ex)

@@ -146,11 +146,30 @@ namespace RelojChecador.DataAccess.Repository
         }
 
         /// <summary>
-        /// Always returns zero and changes nothing.
+        /// Marks the branch as deleted through IsDeleted. The caller's RowVersion is checked, so a
+        /// stale copy changes nothing and 0 is returned.
         /// </summary>
-        public Task<int> DeleteAsync(Sucursal workItem, Guid clienteId)
+        public async Task<int> DeleteAsync(Sucursal workItem, Guid clienteId)
         {
-            return Task.FromResult(0);
+            var result = 0;
+            try
+            {
+                using (var db = new AppContext())
+                {
+                    var item = await db.Sucursales.Where(p => p.SucursalId == workItem.SucursalId && p.ClienteId == clienteId).FirstOrDefaultAsync();
+                    if (item != null)
+                    {
+                        db.Entry(item).Property(p => p.RowVersion).OriginalValue = workItem.RowVersion;
+                        item.IsDeleted = true;
+                        result = await db.SaveChangesAsync() > 0 ? item.SucursalId : 0;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError(ex.Message);
+            }
+            return result;
         }
     }
 }
