@@ -35,12 +35,38 @@ namespace Microsoft.Synchronization
         public SyncDirectionOrder Direction { get; set; }
 
         /// <summary>
-        /// Runs one session between the two providers in the given direction.
+        /// Runs one session: Download copies the remote scope's changes to the local database,
+        /// Upload the local ones to the remote database, and the mixed orders do both.
         /// </summary>
         public SyncOperationStatistics Synchronize()
         {
-            // The copy of a scope's rows between two databases comes with the SQL Server stand-in.
-            throw new NotImplementedException("Sync Framework stand-in: Synchronize is not written yet.");
+            var local = LocalProvider as Data.SqlServer.SqlSyncProvider;
+            var remote = RemoteProvider as Data.SqlServer.SqlSyncProvider;
+            if (local == null || remote == null)
+            {
+                throw new InvalidOperationException("Both providers must be SqlSyncProvider.");
+            }
+            var stats = new SyncOperationStatistics { SyncStartTime = DateTime.Now };
+            if (Direction == SyncDirectionOrder.Upload || Direction == SyncDirectionOrder.UploadAndDownload)
+            {
+                stats.UploadChangesApplied += Data.SqlServer.ScopeCopier.Copy(local, remote, out var total, out var failed);
+                stats.UploadChangesTotal += total;
+                stats.UploadChangesFailed += failed;
+            }
+            if (Direction != SyncDirectionOrder.Upload)
+            {
+                stats.DownloadChangesApplied += Data.SqlServer.ScopeCopier.Copy(remote, local, out var total, out var failed);
+                stats.DownloadChangesTotal += total;
+                stats.DownloadChangesFailed += failed;
+            }
+            if (Direction == SyncDirectionOrder.DownloadAndUpload)
+            {
+                stats.UploadChangesApplied += Data.SqlServer.ScopeCopier.Copy(local, remote, out var total, out var failed);
+                stats.UploadChangesTotal += total;
+                stats.UploadChangesFailed += failed;
+            }
+            stats.SyncEndTime = DateTime.Now;
+            return stats;
         }
     }
 }

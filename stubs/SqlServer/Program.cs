@@ -69,7 +69,7 @@ namespace SqlServerStandIn
             if (LogFile == null) return;
             lock (LogLock)
             {
-                File.AppendAllText(LogFile, text + Environment.NewLine + "----" + Environment.NewLine);
+                File.AppendAllText(LogFile, DateTime.Now.ToString("HH:mm:ss.fff ") + text + Environment.NewLine + "----" + Environment.NewLine);
             }
         }
     }

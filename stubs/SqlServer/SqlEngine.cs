@@ -51,8 +51,8 @@ namespace SqlServerStandIn
         {
             var db = new SqliteConnection("Data Source=" + PathOf(settings, database) + ";Default Timeout=30;Pooling=False");
             db.Open();
-            Run(db, "PRAGMA journal_mode=WAL;" +
-                "CREATE TABLE IF NOT EXISTS __sqlserver_columns (table_name TEXT COLLATE NOCASE, column_name TEXT COLLATE NOCASE, ordinal INTEGER, type TEXT, nullable INTEGER, is_identity INTEGER, guid_default INTEGER, max_length INTEGER);" +
+            Run(db, "PRAGMA journal_mode=WAL; PRAGMA synchronous=OFF;" +
+                "CREATE TABLE IF NOT EXISTS __sqlserver_columns (table_name TEXT COLLATE NOCASE, column_name TEXT COLLATE NOCASE, ordinal INTEGER, type TEXT, nullable INTEGER, is_identity INTEGER, guid_default INTEGER, primary_key INTEGER);" +
                 "CREATE TABLE IF NOT EXISTS __sqlserver_identity (table_name TEXT COLLATE NOCASE PRIMARY KEY, last INTEGER);" +
                 "CREATE TABLE IF NOT EXISTS __sqlserver_dbts (value INTEGER);" +
                 "CREATE TABLE IF NOT EXISTS __sqlserver_objects (name TEXT COLLATE NOCASE PRIMARY KEY, type TEXT, definition TEXT);");

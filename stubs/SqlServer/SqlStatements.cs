@@ -130,6 +130,11 @@ namespace SqlServerStandIn
                 Run(_db, "CREATE TEMP TABLE IF NOT EXISTS __columns (TABLE_SCHEMA TEXT COLLATE NOCASE, TABLE_NAME TEXT COLLATE NOCASE, COLUMN_NAME TEXT COLLATE NOCASE, ORDINAL_POSITION INTEGER, DATA_TYPE TEXT, IS_NULLABLE TEXT); DELETE FROM temp.__columns;" +
                     "INSERT INTO temp.__columns SELECT 'dbo', table_name, column_name, ordinal, type, CASE WHEN nullable = 1 THEN 'YES' ELSE 'NO' END FROM main.__sqlserver_columns;");
             }
+            if (text.Contains("temp.__key_columns"))
+            {
+                Run(_db, "CREATE TEMP TABLE IF NOT EXISTS __key_columns (TABLE_SCHEMA TEXT COLLATE NOCASE, TABLE_NAME TEXT COLLATE NOCASE, COLUMN_NAME TEXT COLLATE NOCASE, ORDINAL_POSITION INTEGER, CONSTRAINT_NAME TEXT COLLATE NOCASE); DELETE FROM temp.__key_columns;" +
+                    "INSERT INTO temp.__key_columns SELECT 'dbo', table_name, column_name, ordinal, 'PK_dbo.' || table_name FROM main.__sqlserver_columns WHERE primary_key = 1;");
+            }
         }
 
         private StatementResult Query(List<Token> s)
@@ -545,7 +550,7 @@ namespace SqlServerStandIn
             {
                 using (var cmd = _db.CreateCommand())
                 {
-                    cmd.CommandText = "INSERT INTO __sqlserver_columns VALUES ($t, $c, $o, $y, $n, $i, $g, 0)";
+                    cmd.CommandText = "INSERT INTO __sqlserver_columns VALUES ($t, $c, $o, $y, $n, $i, $g, $k)";
                     cmd.Parameters.AddWithValue("$t", table);
                     cmd.Parameters.AddWithValue("$c", metas[k].Name);
                     cmd.Parameters.AddWithValue("$o", k + 1);
@@ -553,6 +558,7 @@ namespace SqlServerStandIn
                     cmd.Parameters.AddWithValue("$n", metas[k].Nullable ? 1 : 0);
                     cmd.Parameters.AddWithValue("$i", metas[k].Identity ? 1 : 0);
                     cmd.Parameters.AddWithValue("$g", metas[k].GuidDefault ? 1 : 0);
+                    cmd.Parameters.AddWithValue("$k", primaryKey.Contains(metas[k].Name, StringComparer.OrdinalIgnoreCase) ? 1 : 0);
                     cmd.ExecuteNonQuery();
                 }
             }

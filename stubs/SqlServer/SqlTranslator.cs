@@ -122,7 +122,8 @@ namespace SqlServerStandIn
                 }
                 if (k.IsName && k.Name.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase) && Next(1)?.Kind == TokenKind.Dot && Next(2) != null)
                 {
-                    t.Add(new Token(TokenKind.Word, Next(2).Name.Equals("COLUMNS", StringComparison.OrdinalIgnoreCase) ? "temp.__columns" : "temp.__tables"));
+                    var view = Next(2).Name.ToUpperInvariant();
+                    t.Add(new Token(TokenKind.Word, view == "COLUMNS" ? "temp.__columns" : view == "KEY_COLUMN_USAGE" ? "temp.__key_columns" : "temp.__tables"));
                     i += 2;
                     continue;
                 }
