@@ -267,7 +267,9 @@ namespace RelojChecador.Sync.App
         {
             if (_currentAccount != null)
             {
-                _repository.DeleteAsync(_currentAccount._CurrentAccountInfoId).Wait();
+                // Run off the UI thread: waiting here for a continuation posted to it would block.
+                var id = _currentAccount._CurrentAccountInfoId;
+                System.Threading.Tasks.Task.Run(() => _repository.DeleteAsync(id)).Wait();
             }
             GetCurrentAccount();
         }

@@ -42,7 +42,8 @@ namespace RelojChecador.Sync.App.Views
                 RegistrationDate = DateTime.Now,
                 LocalConnectionString = Properties.Settings.Default.ConnectionString
             };
-            var result = _repository.SaveAsync(cuenta).Result;
+            // Run off the UI thread: waiting here for a continuation posted to it would block.
+            var result = System.Threading.Tasks.Task.Run(() => _repository.SaveAsync(cuenta)).Result;
             if (result == 0)
             {
                 MessageBox.Show("No fue posible asociar la cuenta.", "Asociar Cuenta", MessageBoxButtons.OK, MessageBoxIcon.Error);
