@@ -10,4 +10,7 @@ server=$!
 trap 'kill $server 2>/dev/null; rm -rf "$data" "$data.log"' EXIT
 for _ in $(seq 100); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.2; done
 kill -0 $server 2>/dev/null || { cat "$data.log"; echo "the SQL Server stand-in did not start"; exit 1; }
-dotnet test RelojChecador.slnx --no-build "$@"
+# The tray program's tests need a display: Xvfb when there is none.
+display=()
+[ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null && display=(xvfb-run -a)
+"${display[@]}" dotnet test RelojChecador.slnx --no-build "$@"
