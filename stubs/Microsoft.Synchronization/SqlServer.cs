@@ -59,7 +59,7 @@ namespace Microsoft.Synchronization.Data.SqlServer
 
     public class SqlSyncScopeProvisioning
     {
-        private static readonly string[] Procedures = { "selectchanges", "selectrow", "insert", "update", "delete", "insertmetadata", "updatemetadata", "deletemetadata", "bulkinsert", "bulkupdate", "bulkdelete" };
+        internal static readonly string[] Procedures = { "selectchanges", "selectrow", "insert", "update", "delete", "insertmetadata", "updatemetadata", "deletemetadata", "bulkinsert", "bulkupdate", "bulkdelete" };
         private readonly SqlConnection _connection;
         private string _scopeName;
 
@@ -315,7 +315,7 @@ namespace Microsoft.Synchronization.Data.SqlServer
                 var sb = new StringBuilder();
                 foreach (var table in tables)
                 {
-                    foreach (var name in new[] { "selectchanges", "selectrow", "insert", "update", "delete", "insertmetadata", "updatemetadata", "deletemetadata", "bulkinsert", "bulkupdate", "bulkdelete" })
+                    foreach (var name in SqlSyncScopeProvisioning.Procedures)
                     {
                         sb.AppendLine("IF OBJECT_ID(N'[" + table + "_" + name + "]') IS NOT NULL DROP PROCEDURE [" + table + "_" + name + "]");
                     }

@@ -548,19 +548,24 @@ namespace SqlServerStandIn
             Run(_db, "CREATE TABLE [" + table + "] (" + string.Join(", ", defs) + ")");
             for (var k = 0; k < metas.Count; k++)
             {
-                using (var cmd = _db.CreateCommand())
-                {
-                    cmd.CommandText = "INSERT INTO __sqlserver_columns VALUES ($t, $c, $o, $y, $n, $i, $g, $k)";
-                    cmd.Parameters.AddWithValue("$t", table);
-                    cmd.Parameters.AddWithValue("$c", metas[k].Name);
-                    cmd.Parameters.AddWithValue("$o", k + 1);
-                    cmd.Parameters.AddWithValue("$y", metas[k].Decl);
-                    cmd.Parameters.AddWithValue("$n", metas[k].Nullable ? 1 : 0);
-                    cmd.Parameters.AddWithValue("$i", metas[k].Identity ? 1 : 0);
-                    cmd.Parameters.AddWithValue("$g", metas[k].GuidDefault ? 1 : 0);
-                    cmd.Parameters.AddWithValue("$k", primaryKey.Contains(metas[k].Name, StringComparer.OrdinalIgnoreCase) ? 1 : 0);
-                    cmd.ExecuteNonQuery();
-                }
+                AddColumnMeta(table, metas[k], k + 1, primaryKey.Contains(metas[k].Name, StringComparer.OrdinalIgnoreCase));
+            }
+        }
+
+        private void AddColumnMeta(string table, ColumnMeta meta, long ordinal, bool primaryKey)
+        {
+            using (var cmd = _db.CreateCommand())
+            {
+                cmd.CommandText = "INSERT INTO __sqlserver_columns VALUES ($t, $c, $o, $y, $n, $i, $g, $k)";
+                cmd.Parameters.AddWithValue("$t", table);
+                cmd.Parameters.AddWithValue("$c", meta.Name);
+                cmd.Parameters.AddWithValue("$o", ordinal);
+                cmd.Parameters.AddWithValue("$y", meta.Decl);
+                cmd.Parameters.AddWithValue("$n", meta.Nullable ? 1 : 0);
+                cmd.Parameters.AddWithValue("$i", meta.Identity ? 1 : 0);
+                cmd.Parameters.AddWithValue("$g", meta.GuidDefault ? 1 : 0);
+                cmd.Parameters.AddWithValue("$k", primaryKey ? 1 : 0);
+                cmd.ExecuteNonQuery();
             }
         }
 
@@ -577,16 +582,7 @@ namespace SqlServerStandIn
                 var dflt = col.FindIndex(t => t.Is("DEFAULT"));
                 Run(_db, "ALTER TABLE [" + table + "] ADD COLUMN [" + col[0].Name + "] " + decl + (dflt >= 0 ? " DEFAULT (" + Render(Rewrite(col.GetRange(dflt + 1, col.Count - dflt - 1))) + ")" : string.Empty));
                 var ordinal = Convert.ToInt64(Scalar("SELECT count(*) FROM __sqlserver_columns WHERE table_name = $t", ("$t", table))) + 1;
-                using (var cmd = _db.CreateCommand())
-                {
-                    cmd.CommandText = "INSERT INTO __sqlserver_columns VALUES ($t, $c, $o, $y, $n, 0, 0, 0)";
-                    cmd.Parameters.AddWithValue("$t", table);
-                    cmd.Parameters.AddWithValue("$c", col[0].Name);
-                    cmd.Parameters.AddWithValue("$o", ordinal);
-                    cmd.Parameters.AddWithValue("$y", decl);
-                    cmd.Parameters.AddWithValue("$n", nullable ? 1 : 0);
-                    cmd.ExecuteNonQuery();
-                }
+                AddColumnMeta(table, new ColumnMeta { Name = col[0].Name, Decl = decl, Type = type, Nullable = nullable }, ordinal, false);
             }
         }
 
