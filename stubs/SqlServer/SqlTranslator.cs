@@ -175,7 +175,7 @@ namespace SqlServerStandIn
                     var close = Match(src, i + 1);
                     var args = Arguments(src, i + 1, close);
                     var type = src[args[0].start].Name.ToLowerInvariant();
-                    var expr = LexerText(Rewrite(src.GetRange(args[1].start, args[1].end - args[1].start)));
+                    var expr = Render(Rewrite(src.GetRange(args[1].start, args[1].end - args[1].start)));
                     var style = args.Count > 2 ? src[args[2].start].Text : null;
                     string text;
                     var mapped = MapType(type).type;
@@ -221,8 +221,6 @@ namespace SqlServerStandIn
             args.Add((start, close));
             return args;
         }
-
-        private static string LexerText(List<Token> t) => Render(t);
 
         /// <summary>Joins tokens into SQLite text, moving each SELECT's TOP to a LIMIT at its end.</summary>
         public static string Render(List<Token> t)
