@@ -38,7 +38,6 @@ namespace Microsoft.Synchronization.Data
         public string Type { get; set; }
         public bool IsPrimaryKey { get; set; }
         public bool IsNullable { get; set; }
-        public bool AutoIncrementStepSpecified { get; set; }
     }
 
     public class DbSyncTableDescription

@@ -593,7 +593,7 @@ namespace Microsoft.Synchronization.Data.SqlServer
         private static void Write(SqlConnection connection, TableConfig table, List<DbSyncColumnDescription> columns, List<DbSyncColumnDescription> keys, DataRow row, bool update)
         {
             var sql = update
-                ? "UPDATE " + Table(table) + " SET " + string.Join(", ", columns.Where(c => !c.IsPrimaryKey).Select((c, i) => "[" + c.UnquotedName + "] = @v" + columns.IndexOf(c))) +
+                ? "UPDATE " + Table(table) + " SET " + string.Join(", ", columns.Where(c => !c.IsPrimaryKey).Select(c => "[" + c.UnquotedName + "] = @v" + columns.IndexOf(c))) +
                   " WHERE " + string.Join(" AND ", keys.Select(k => "[" + k.UnquotedName + "] = @v" + columns.IndexOf(k)))
                 : "INSERT INTO " + Table(table) + " (" + List(columns) + ") VALUES (" + string.Join(", ", columns.Select((c, i) => "@v" + i)) + ")";
             using (var cmd = new SqlCommand(sql, connection))

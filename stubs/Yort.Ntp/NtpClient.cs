@@ -40,9 +40,8 @@ namespace Yort.Ntp
             _serverAddress = serverAddress;
         }
 
-        /// <summary>UDP port of the server; 123 unless set.</summary>
-        public int Port { get; set; } = 123;
-        public int TimeoutMilliseconds { get; set; } = 5000;
+        private const int Port = 123;
+        private const int TimeoutMilliseconds = 5000;
 
         public event EventHandler<NtpTimeReceivedEventArgs> TimeReceived;
         public event EventHandler<NtpNetworkErrorEventArgs> ErrorOccurred;

@@ -1,5 +1,4 @@
 using System;
-using System.Data.Entity.Infrastructure;
 using System.Linq;
 using RelojChecador.DataAccess.Entities;
 using RelojChecador.DataAccess.Repository;
