@@ -433,6 +433,8 @@ namespace RelojChecador.Sync.App
             }
             _allowClose = true;
             _timer.Stop();
+            // Out of the tray first: under Mono the icon's finalizer fails once X11 is shut down.
+            trayIcon.Visible = false;
             Application.Exit();
         }
 
