@@ -27,6 +27,8 @@ namespace RelojChecador
             if (e.Key == Key.Enter)
             {
                 ViewModel.Registrar(((TextBox)sender).Text);
+                // The next scan starts from an empty box.
+                ViewModel.Codigo = string.Empty;
             }
         }
 
@@ -35,12 +37,15 @@ namespace RelojChecador
             if (e.Key == Key.Enter)
             {
                 ViewModel.Registrar(((TextBox)sender).Text, isTesting: true);
+                ViewModel.Codigo = string.Empty;
             }
         }
 
         private void LoginUsuario_Click(object sender, RoutedEventArgs e)
         {
             ViewModel.Registrar(((PasswordBox)((Button)sender).Tag).Password);
+            // Registrar reads Usuario, so it is cleared only after the call.
+            ViewModel.Usuario = string.Empty;
         }
 
         private void Focus_Loaded(object sender, RoutedEventArgs e)
