@@ -10,26 +10,19 @@ namespace Microsoft.Synchronization.Data
     public enum DbSyncCreationOption
     {
         Skip,
-        Create,
         CreateOrUseExisting
     }
 
     public enum DbConflictType
     {
-        ErrorsOccurred,
         LocalUpdateRemoteUpdate,
-        LocalUpdateRemoteDelete,
-        LocalDeleteRemoteUpdate,
-        LocalInsertRemoteInsert,
-        LocalDeleteRemoteDelete
+        LocalInsertRemoteInsert
     }
 
     public enum ApplyAction
     {
         Continue,
-        RetryApplyingRow,
-        RetryWithForceWrite,
-        RetryNextSync
+        RetryWithForceWrite
     }
 
     public class DbSyncColumnDescription
@@ -52,11 +45,6 @@ namespace Microsoft.Synchronization.Data
         public string[] PkColumnNames => Columns.Where(c => c.IsPrimaryKey).Select(c => c.UnquotedName).ToArray();
     }
 
-    public class DbSyncTableDescriptionCollection : Collection<DbSyncTableDescription>
-    {
-        public DbSyncTableDescription this[string name] => this.FirstOrDefault(t => string.Equals(t.UnquotedGlobalName, name, StringComparison.OrdinalIgnoreCase));
-    }
-
     public class DbSyncScopeDescription
     {
         public DbSyncScopeDescription(string scopeName)
@@ -65,13 +53,12 @@ namespace Microsoft.Synchronization.Data
         }
 
         public string ScopeName { get; set; }
-        public DbSyncTableDescriptionCollection Tables { get; } = new DbSyncTableDescriptionCollection();
+        public Collection<DbSyncTableDescription> Tables { get; } = new Collection<DbSyncTableDescription>();
     }
 
     public class DbSyncConflict
     {
         public DbConflictType Type { get; set; }
-        public DataTable LocalChange { get; set; }
         public DataTable RemoteChange { get; set; }
     }
 

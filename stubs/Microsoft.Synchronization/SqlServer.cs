@@ -501,10 +501,8 @@ namespace Microsoft.Synchronization.Data.SqlServer
     /// </summary>
     internal static class ScopeCopier
     {
-        public static int Copy(SqlSyncProvider source, SqlSyncProvider destination, out int total, out int failed)
+        public static int Copy(SqlSyncProvider source, SqlSyncProvider destination)
         {
-            total = 0;
-            failed = 0;
             var applied = 0;
             var sourceConfig = ScopeStore.Read(source.Connection, source.ScopeName, false);
             if (sourceConfig == null || ScopeStore.Read(destination.Connection, destination.ScopeName, false) == null)
@@ -523,7 +521,6 @@ namespace Microsoft.Synchronization.Data.SqlServer
                     var rows = ReadRows(source.Connection, table, columns);
                     foreach (DataRow row in rows.Rows)
                     {
-                        total++;
                         var current = ReadRow(destination.Connection, table, columns, keys, row);
                         if (current.Rows.Count == 0)
                         {
@@ -534,15 +531,11 @@ namespace Microsoft.Synchronization.Data.SqlServer
                         if (columns.All(c => Same(row[c.UnquotedName], current.Rows[0][c.UnquotedName]))) continue;
                         var remote = rows.Clone();
                         remote.ImportRow(row);
-                        var action = destination.OnApplyChangeFailed(new DbSyncConflict { Type = DbConflictType.LocalUpdateRemoteUpdate, LocalChange = current, RemoteChange = remote });
+                        var action = destination.OnApplyChangeFailed(new DbSyncConflict { Type = DbConflictType.LocalUpdateRemoteUpdate, RemoteChange = remote });
                         if (action == ApplyAction.RetryWithForceWrite)
                         {
                             Write(destination.Connection, table, columns, keys, row, true);
                             applied++;
-                        }
-                        else
-                        {
-                            failed++;
                         }
                     }
                 }

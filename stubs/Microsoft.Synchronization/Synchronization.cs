@@ -7,9 +7,7 @@ namespace Microsoft.Synchronization
     public enum SyncDirectionOrder
     {
         Upload,
-        Download,
-        UploadAndDownload,
-        DownloadAndUpload
+        Download
     }
 
     public abstract class SyncProvider
@@ -19,13 +17,8 @@ namespace Microsoft.Synchronization
     public class SyncOperationStatistics
     {
         public DateTime SyncStartTime { get; internal set; }
-        public DateTime SyncEndTime { get; internal set; }
         public int UploadChangesApplied { get; internal set; }
-        public int UploadChangesFailed { get; internal set; }
-        public int UploadChangesTotal { get; internal set; }
         public int DownloadChangesApplied { get; internal set; }
-        public int DownloadChangesFailed { get; internal set; }
-        public int DownloadChangesTotal { get; internal set; }
     }
 
     public class SyncOrchestrator
@@ -36,7 +29,7 @@ namespace Microsoft.Synchronization
 
         /// <summary>
         /// Runs one session: Download copies the remote scope's changes to the local database,
-        /// Upload the local ones to the remote database, and the mixed orders do both.
+        /// Upload the local ones to the remote database.
         /// </summary>
         public SyncOperationStatistics Synchronize()
         {
@@ -47,25 +40,14 @@ namespace Microsoft.Synchronization
                 throw new InvalidOperationException("Both providers must be SqlSyncProvider.");
             }
             var stats = new SyncOperationStatistics { SyncStartTime = DateTime.Now };
-            if (Direction == SyncDirectionOrder.Upload || Direction == SyncDirectionOrder.UploadAndDownload)
+            if (Direction == SyncDirectionOrder.Upload)
             {
-                stats.UploadChangesApplied += Data.SqlServer.ScopeCopier.Copy(local, remote, out var total, out var failed);
-                stats.UploadChangesTotal += total;
-                stats.UploadChangesFailed += failed;
+                stats.UploadChangesApplied = Data.SqlServer.ScopeCopier.Copy(local, remote);
             }
-            if (Direction != SyncDirectionOrder.Upload)
+            else
             {
-                stats.DownloadChangesApplied += Data.SqlServer.ScopeCopier.Copy(remote, local, out var total, out var failed);
-                stats.DownloadChangesTotal += total;
-                stats.DownloadChangesFailed += failed;
+                stats.DownloadChangesApplied = Data.SqlServer.ScopeCopier.Copy(remote, local);
             }
-            if (Direction == SyncDirectionOrder.DownloadAndUpload)
-            {
-                stats.UploadChangesApplied += Data.SqlServer.ScopeCopier.Copy(local, remote, out var total, out var failed);
-                stats.UploadChangesTotal += total;
-                stats.UploadChangesFailed += failed;
-            }
-            stats.SyncEndTime = DateTime.Now;
             return stats;
         }
     }

@@ -103,6 +103,7 @@ namespace RelojChecador.Tests
             e.Provisionar();
             var completadas = 0;
             e.Sync.SyncCompleted += (s, a) => completadas++;
+            var antes = DateTime.Now.AddSeconds(-1);
 
             var primera = e.Sincronizar();
             using (var local = new Contexto(e.Local))
@@ -119,6 +120,8 @@ namespace RelojChecador.Tests
 
             Assert.StartsWith("Sincronizados 3 registros el ", primera[0]);
             Assert.EndsWith(" CommonDownloadScope", primera[0]);
+            // ShowStatistics: the applied count, then the session's start time.
+            Assert.InRange(DateTime.Parse(primera[0].Substring(29, primera[0].Length - 29 - 20)), antes, DateTime.Now);
             Assert.StartsWith("Sincronizados 1 registros", primera[1]);
             Assert.EndsWith(e.ClienteId + "_DownloadScope", primera[1]);
             Assert.StartsWith("Sincronizados 2 registros", primera[2]);
@@ -180,41 +183,6 @@ namespace RelojChecador.Tests
             Assert.True(e.Sync.UpdateScope(ref provision, e.ClienteId + "_" + e.Sync.DownloadFrequentlyScopeVersion_1_0, e.Local));
             Assert.Equal(4, Escenario.Contar(e.Local, "SELECT COUNT(*) FROM scope_info"));
             Assert.False(e.Sync.UpdateScope(ref provision, "NoExiste", e.Local + ";Connect Timeout=2;Password=mala"));
-        }
-
-        [Fact]
-        public void ShowStatistics_SumaSubidasYBajadas()
-        {
-            var e = new Escenario();
-            e.Provisionar();
-            e.Sincronizar();
-            using (var local = new Contexto(e.Local))
-            {
-                var empleado = local.Empleados.Single();
-                local.EmpleadoAsistencias.Add(new EmpleadoAsistencia { AppId = Guid.NewGuid(), ClienteId = e.ClienteId, EmpleadoId = empleado.EmpleadoId, SucursalId = 1, EmpleadoMovimientoTipoId = 1, Hora = DateTime.Now });
-                local.SaveChanges();
-            }
-            using (var nube = new Contexto(e.Nube))
-            {
-                var empleado = nube.Empleados.Single(x => x.ClienteId == e.ClienteId);
-                nube.EmpleadoAsistencias.Add(new EmpleadoAsistencia { AppId = Guid.NewGuid(), ClienteId = e.ClienteId, EmpleadoId = empleado.EmpleadoId, SucursalId = 1, EmpleadoMovimientoTipoId = 1, Hora = DateTime.Now });
-                nube.SaveChanges();
-            }
-            var nombre = e.ClienteId + "_" + e.Sync.UploadScopeVersion_1_0;
-            var orquestador = new SyncOrchestrator
-            {
-                LocalProvider = new SqlSyncProvider(nombre, new SqlConnection(e.Local)),
-                RemoteProvider = new SqlSyncProvider(nombre, new SqlConnection(e.Nube)),
-                Direction = SyncDirectionOrder.UploadAndDownload
-            };
-            var antes = DateTime.Now.AddSeconds(-1);
-
-            var estadisticas = orquestador.Synchronize();
-
-            Assert.Equal(1, estadisticas.UploadChangesApplied);
-            Assert.Equal(1, estadisticas.DownloadChangesApplied);
-            Assert.Equal("Sincronizados 2 registros el " + estadisticas.SyncStartTime, e.Sync.ShowStatistics(estadisticas));
-            Assert.True(estadisticas.SyncStartTime >= antes);
         }
 
         [Fact]
