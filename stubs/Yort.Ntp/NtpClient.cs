@@ -9,25 +9,17 @@ namespace Yort.Ntp
 {
     public class NtpTimeReceivedEventArgs : EventArgs
     {
-        public NtpTimeReceivedEventArgs(DateTime currentTime, DateTime receivedAt)
+        public NtpTimeReceivedEventArgs(DateTime currentTime)
         {
             CurrentTime = currentTime;
-            ReceivedAt = receivedAt;
         }
 
         /// <summary>The server's time, in UTC.</summary>
         public DateTime CurrentTime { get; private set; }
-        public DateTime ReceivedAt { get; private set; }
     }
 
     public class NtpNetworkErrorEventArgs : EventArgs
     {
-        public NtpNetworkErrorEventArgs(Exception exception)
-        {
-            Exception = exception;
-        }
-
-        public Exception Exception { get; private set; }
     }
 
     public class NtpClient
@@ -53,11 +45,11 @@ namespace Yort.Ntp
                 try
                 {
                     var hora = RequestTime();
-                    TimeReceived?.Invoke(this, new NtpTimeReceivedEventArgs(hora, DateTime.Now));
+                    TimeReceived?.Invoke(this, new NtpTimeReceivedEventArgs(hora));
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    ErrorOccurred?.Invoke(this, new NtpNetworkErrorEventArgs(ex));
+                    ErrorOccurred?.Invoke(this, new NtpNetworkErrorEventArgs());
                 }
             });
         }
