@@ -1,7 +1,7 @@
 // Stand-in for SQL Server: runs the T-SQL of one session on the SQLite file of its database.
 // Identity, rowversion and newsequentialid() columns are filled here, the catalogue views that
 // EF reads (sys.databases, INFORMATION_SCHEMA) are built on demand, and EF's T-SQL forms (TOP,
-// CONVERT, scope_identity(), @@ROWCOUNT, OUTPUT INTO a table variable) become SQLite's.
+// CAST, scope_identity(), @@ROWCOUNT) become SQLite's.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -56,16 +56,9 @@ namespace SqlServerStandIn
                 "CREATE TABLE IF NOT EXISTS __sqlserver_identity (table_name TEXT COLLATE NOCASE PRIMARY KEY, last INTEGER);" +
                 "CREATE TABLE IF NOT EXISTS __sqlserver_dbts (value INTEGER);" +
                 "CREATE TABLE IF NOT EXISTS __sqlserver_objects (name TEXT COLLATE NOCASE PRIMARY KEY, type TEXT, definition TEXT);");
-            var name = database;
             db.CreateFunction("serverproperty", (string p) => ServerProperty(p));
-            db.CreateFunction("newid", () => Guid.NewGuid().ToString("D").ToUpperInvariant());
-            db.CreateFunction("getdate", () => DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture));
-            db.CreateFunction("sysdatetime", () => DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture));
-            db.CreateFunction("getutcdate", () => DateTime.UtcNow.ToString(DateFormat, CultureInfo.InvariantCulture));
-            db.CreateFunction("db_name", () => name);
             db.CreateFunction("db_id", (string n) => DatabaseExists(settings, n) ? (object)(long)Math.Abs(n.ToLowerInvariant().GetHashCode() % 30000 + 5) : null);
             db.CreateFunction("object_id", (string n) => ObjectId(db, n));
-            db.CreateFunction("object_id", (string n, string type) => ObjectId(db, n));
             return db;
         }
 

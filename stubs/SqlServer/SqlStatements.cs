@@ -1,7 +1,6 @@
 // Stand-in for SQL Server: the statements this project and EF6 send, one handler each.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Data.Sqlite;
@@ -27,7 +26,6 @@ namespace SqlServerStandIn
             switch (first)
             {
                 case "SELECT":
-                case "WITH":
                     results.Add(Query(s));
                     return;
                 case "INSERT":
@@ -45,12 +43,6 @@ namespace SqlServerStandIn
                 case "EXEC":
                 case "EXECUTE":
                     Exec(s, results);
-                    return;
-                case "DECLARE":
-                    Declare(s);
-                    return;
-                case "USE":
-                    Open(s[1].Name);
                     return;
                 case "SET":
                 case "PRINT":
@@ -117,13 +109,15 @@ namespace SqlServerStandIn
                     }
                 }
             }
-            if (text.Contains("temp.__tables") || text.Contains("temp.__objects"))
+            if (text.Contains("temp.__tables"))
             {
-                Run(_db, "CREATE TEMP TABLE IF NOT EXISTS __tables (TABLE_CATALOG TEXT, TABLE_SCHEMA TEXT COLLATE NOCASE, TABLE_NAME TEXT COLLATE NOCASE, TABLE_TYPE TEXT); DELETE FROM temp.__tables;" +
-                    "INSERT INTO temp.__tables SELECT '" + _database.Replace("'", "''") + "', 'dbo', name, 'BASE TABLE' FROM main.sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%' AND name NOT LIKE '\\_\\_sqlserver%' ESCAPE '\\';" +
-                    "CREATE TEMP TABLE IF NOT EXISTS __objects (name TEXT COLLATE NOCASE, object_id INTEGER, type TEXT, schema_id INTEGER); DELETE FROM temp.__objects;" +
-                    "INSERT INTO temp.__objects SELECT name, rowid, 'U', 1 FROM main.sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%' AND name NOT LIKE '\\_\\_sqlserver%' ESCAPE '\\';" +
-                    "INSERT INTO temp.__objects SELECT name, rowid + 1000000, type, 1 FROM main.__sqlserver_objects;");
+                using (var cmd = _db.CreateCommand())
+                {
+                    cmd.CommandText = "CREATE TEMP TABLE IF NOT EXISTS __tables (TABLE_CATALOG TEXT, TABLE_SCHEMA TEXT COLLATE NOCASE, TABLE_NAME TEXT COLLATE NOCASE, TABLE_TYPE TEXT); DELETE FROM temp.__tables;" +
+                        "INSERT INTO temp.__tables SELECT $d, 'dbo', name, 'BASE TABLE' FROM main.sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%' AND name NOT LIKE '\\_\\_sqlserver%' ESCAPE '\\';";
+                    cmd.Parameters.AddWithValue("$d", _database);
+                    cmd.ExecuteNonQuery();
+                }
             }
             if (text.Contains("temp.__columns"))
             {
@@ -194,15 +188,6 @@ namespace SqlServerStandIn
             return SqlType.NVarChar;
         }
 
-        private StatementResult NonQuery(List<Token> tokens)
-        {
-            using (var cmd = Command(tokens))
-            {
-                _lastRowCount = cmd.ExecuteNonQuery();
-                return new StatementResult { RowCount = _lastRowCount, HasCount = true };
-            }
-        }
-
         // ---- catalogue of the tables this stand-in created ----
 
         private List<ColumnMeta> Columns(string table)
@@ -225,10 +210,9 @@ namespace SqlServerStandIn
 
         private long NextIdentity(string table)
         {
-            Run(_db, "INSERT OR IGNORE INTO __sqlserver_identity VALUES ('" + table.Replace("'", "''") + "', 0)");
             using (var cmd = _db.CreateCommand())
             {
-                cmd.CommandText = "UPDATE __sqlserver_identity SET last = last + 1 WHERE table_name = $t; SELECT last FROM __sqlserver_identity WHERE table_name = $t";
+                cmd.CommandText = "INSERT OR IGNORE INTO __sqlserver_identity VALUES ($t, 0); UPDATE __sqlserver_identity SET last = last + 1 WHERE table_name = $t; SELECT last FROM __sqlserver_identity WHERE table_name = $t";
                 cmd.Parameters.AddWithValue("$t", table);
                 return (long)cmd.ExecuteScalar();
             }
@@ -236,10 +220,9 @@ namespace SqlServerStandIn
 
         private void SeenIdentity(string table, long value)
         {
-            Run(_db, "INSERT OR IGNORE INTO __sqlserver_identity VALUES ('" + table.Replace("'", "''") + "', 0)");
             using (var cmd = _db.CreateCommand())
             {
-                cmd.CommandText = "UPDATE __sqlserver_identity SET last = max(last, $v) WHERE table_name = $t";
+                cmd.CommandText = "INSERT OR IGNORE INTO __sqlserver_identity VALUES ($t, 0); UPDATE __sqlserver_identity SET last = max(last, $v) WHERE table_name = $t";
                 cmd.Parameters.AddWithValue("$t", table);
                 cmd.Parameters.AddWithValue("$v", value);
                 cmd.ExecuteNonQuery();
@@ -259,7 +242,7 @@ namespace SqlServerStandIn
             else
             {
                 next = (long)v + 1;
-                Run(_db, "UPDATE __sqlserver_dbts SET value = " + next);
+                Scalar("UPDATE __sqlserver_dbts SET value = $v", ("$v", next));
             }
             var bytes = BitConverter.GetBytes(next);
             Array.Reverse(bytes);
@@ -290,10 +273,6 @@ namespace SqlServerStandIn
         {
             var i = 1;
             if (s[i].Is("INTO")) i++;
-            if (s[i].Kind == TokenKind.Param && _tableVariables.Contains(s[i].Text))
-            {
-                return NonQuery(s);
-            }
             i = SkipTableName(s, i, out var table);
             var meta = Columns(table);
             var names = new List<string>();
@@ -302,18 +281,6 @@ namespace SqlServerStandIn
                 var close = Match(s, i);
                 names = SplitList(s, i, close).Select(c => c[0].Name).ToList();
                 i = close + 1;
-            }
-            string outputTarget = null;
-            var outputColumns = new List<string>();
-            if (i < s.Count && s[i].Is("OUTPUT"))
-            {
-                var into = s.FindIndex(i, x => x.Is("INTO"));
-                for (var j = i + 1; j < into; j++)
-                {
-                    if (s[j].IsName && !s[j].Is("inserted") && (j + 1 == into || s[j + 1].Kind == TokenKind.Comma)) outputColumns.Add(s[j].Name);
-                }
-                outputTarget = s[into + 1].Text;
-                i = into + 2;
             }
             if (!s[i].Is("VALUES"))
             {
@@ -352,11 +319,6 @@ namespace SqlServerStandIn
                 {
                     if (generated.TryGetValue(identity.Name, out var id)) _lastIdentity = (long)id;
                     else SeenIdentity(table, Convert.ToInt64(Scalar("SELECT [" + identity.Name + "] FROM [" + table + "] WHERE rowid = last_insert_rowid()")));
-                }
-                if (outputTarget != null)
-                {
-                    var cols = string.Join(", ", outputColumns.Select(c => "[" + c + "]"));
-                    Run(_db, "INSERT INTO temp.[__tv_" + outputTarget.Substring(1) + "] (" + cols + ") SELECT " + cols + " FROM [" + table + "] WHERE rowid = last_insert_rowid()");
                 }
                 i = close + 1;
                 if (i < s.Count && s[i].Kind == TokenKind.Comma) i++;
@@ -435,7 +397,7 @@ namespace SqlServerStandIn
 
         private static bool IsStatementWord(Token t) =>
             t.Is("SELECT") || t.Is("INSERT") || t.Is("UPDATE") || t.Is("DELETE") || t.Is("CREATE") || t.Is("ALTER") || t.Is("DROP") ||
-            t.Is("EXEC") || t.Is("EXECUTE") || t.Is("SET") || t.Is("BEGIN") || t.Is("DECLARE") || t.Is("PRINT");
+            t.Is("EXEC") || t.Is("EXECUTE") || t.Is("SET") || t.Is("BEGIN") || t.Is("PRINT");
 
         private void Exec(List<Token> s, List<StatementResult> results)
         {
@@ -446,18 +408,6 @@ namespace SqlServerStandIn
             foreach (var statement in SqlLexer.Split(SqlLexer.Tokenize(text.Text)))
             {
                 ExecuteStatement(statement, results);
-            }
-        }
-
-        private void Declare(List<Token> s)
-        {
-            if (s.Count > 3 && s[2].Is("TABLE"))
-            {
-                var name = s[1].Text;
-                var close = Match(s, 3);
-                var defs = SplitList(s, 3, close).Select(c => "[" + c[0].Name + "] " + MapType(c[1].Name).decl);
-                Run(_db, "DROP TABLE IF EXISTS temp.[__tv_" + name.Substring(1) + "]; CREATE TEMP TABLE [__tv_" + name.Substring(1) + "] (" + string.Join(", ", defs) + ")");
-                _tableVariables.Add(name);
             }
         }
 
@@ -532,7 +482,7 @@ namespace SqlServerStandIn
                     Type = type,
                     Nullable = !Enumerable.Range(0, item.Count - 1).Any(k => item[k].Is("NOT") && item[k + 1].Is("NULL")) && type != SqlType.RowVersion,
                     Identity = item.Any(t => t.Is("IDENTITY")),
-                    GuidDefault = item.Any(t => t.Is("newsequentialid") || t.Is("newid"))
+                    GuidDefault = item.Any(t => t.Is("newsequentialid"))
                 };
                 if (pk >= 0) primaryKey.Add(meta.Name);
                 var def = "[" + meta.Name + "] " + decl + (type == SqlType.NVarChar || type == SqlType.Guid ? " COLLATE NOCASE" : string.Empty) + (meta.Nullable ? string.Empty : " NOT NULL");
@@ -601,10 +551,6 @@ namespace SqlServerStandIn
                         cmd.Parameters.AddWithValue("$t", name);
                         cmd.ExecuteNonQuery();
                     }
-                    return;
-                case "DATABASE":
-                    SqliteConnection.ClearAllPools();
-                    foreach (var suffix in new[] { "", "-wal", "-shm" }) File.Delete(PathOf(_settings, name) + suffix);
                     return;
                 case "INDEX":
                     return;

@@ -1,16 +1,12 @@
 // Stand-in for SQL Server: turns the T-SQL of one statement into SQLite's dialect.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
-using System.Text;
 
 namespace SqlServerStandIn
 {
     public partial class SqlEngine
     {
-        private readonly HashSet<string> _tableVariables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-
         public static int Match(List<Token> t, int open)
         {
             var depth = 0;
@@ -112,8 +108,7 @@ namespace SqlServerStandIn
                 if (k.IsName && k.Name.Equals("sys", StringComparison.OrdinalIgnoreCase) && Next(1)?.Kind == TokenKind.Dot && Next(2) != null)
                 {
                     var view = Next(2).Name.ToLowerInvariant();
-                    if (view == "databases" || view == "sysdatabases") { t.Add(new Token(TokenKind.Word, "temp.__databases")); i += 2; continue; }
-                    if (view == "tables" || view == "objects") { t.Add(new Token(TokenKind.Word, "temp.__objects")); i += 2; continue; }
+                    if (view == "databases") { t.Add(new Token(TokenKind.Word, "temp.__databases")); i += 2; continue; }
                 }
                 if (k.IsName && k.Name.Equals("sysdatabases", StringComparison.OrdinalIgnoreCase))
                 {
@@ -127,23 +122,15 @@ namespace SqlServerStandIn
                     i += 2;
                     continue;
                 }
-                if (k.Kind == TokenKind.Param)
+                if (k.Kind == TokenKind.Param && k.Text.Equals("@@ROWCOUNT", StringComparison.OrdinalIgnoreCase))
                 {
-                    var p = k.Text.ToUpperInvariant();
-                    if (p == "@@ROWCOUNT") { t.Add(new Token(TokenKind.Number, _lastRowCount.ToString())); continue; }
-                    if (p == "@@IDENTITY") { t.Add(new Token(TokenKind.Number, _lastIdentity.ToString())); continue; }
-                    if (p == "@@TRANCOUNT") { t.Add(new Token(TokenKind.Number, _transactionDepth.ToString())); continue; }
-                    if (_tableVariables.Contains(k.Text)) { t.Add(new Token(TokenKind.Word, "temp.[__tv_" + k.Text.Substring(1) + "]")); continue; }
+                    t.Add(new Token(TokenKind.Number, _lastRowCount.ToString()));
+                    continue;
                 }
                 if (k.Is("scope_identity") && Next(1)?.Kind == TokenKind.LParen && Next(2)?.Kind == TokenKind.RParen)
                 {
                     t.Add(new Token(TokenKind.Number, _lastIdentity.ToString()));
                     i += 2;
-                    continue;
-                }
-                if (k.Is("WITH") && Next(1)?.Kind == TokenKind.LParen && Next(2) != null && (Next(2).Is("NOLOCK") || Next(2).Is("ROWLOCK") || Next(2).Is("UPDLOCK") || Next(2).Is("HOLDLOCK")))
-                {
-                    i = Match(src, i + 1);
                     continue;
                 }
                 if (k.Is("CAST") && Next(1)?.Kind == TokenKind.LParen)
@@ -169,29 +156,6 @@ namespace SqlServerStandIn
                         i = close;
                         continue;
                     }
-                }
-                if (k.Is("CONVERT") && Next(1)?.Kind == TokenKind.LParen)
-                {
-                    var close = Match(src, i + 1);
-                    var args = Arguments(src, i + 1, close);
-                    var type = src[args[0].start].Name.ToLowerInvariant();
-                    var expr = Render(Rewrite(src.GetRange(args[1].start, args[1].end - args[1].start)));
-                    var style = args.Count > 2 ? src[args[2].start].Text : null;
-                    string text;
-                    var mapped = MapType(type).type;
-                    if (style == "102" && mapped == SqlType.NVarChar) text = "strftime('%Y.%m.%d', " + expr + ")";
-                    else if (style == "102" && mapped == SqlType.DateTime) text = "(replace(" + expr + ", '.', '-') || ' 00:00:00.000')";
-                    else text = "CAST(" + expr + " AS " + StorageClass(mapped) + ")";
-                    t.Add(new Token(TokenKind.Word, text));
-                    i = close;
-                    continue;
-                }
-                if (k.Kind == TokenKind.Word && Next(1)?.Kind == TokenKind.LParen)
-                {
-                    var f = k.Text.ToUpperInvariant();
-                    if (f == "ISNULL") { t.Add(new Token(TokenKind.Word, "ifnull")); continue; }
-                    if (f == "LEN" || f == "DATALENGTH") { t.Add(new Token(TokenKind.Word, "length")); continue; }
-                    if (f == "COUNT_BIG") { t.Add(new Token(TokenKind.Word, "count")); continue; }
                 }
                 if (k.Kind == TokenKind.Symbol && k.Text == "+" && ((t.Count > 0 && t[t.Count - 1].Kind == TokenKind.String) || Next(1)?.Kind == TokenKind.String))
                 {
