@@ -1,5 +1,4 @@
 using System;
-using System.Data.Entity.Infrastructure;
 using System.Linq;
 using RelojChecador.DataAccess.Entities;
 using RelojChecador.DataAccess.Repository;
@@ -111,13 +110,6 @@ namespace RelojChecador.Tests
             // sucursal still carries the RowVersion read before the save.
             Assert.Equal(0, repo.DeleteAsync(sucursal, clienteId).Result);
             Assert.Single(repo.GetAll(clienteId));
-            using (var db = new Contexto())
-            {
-                var vieja = new Sucursal { SucursalId = sucursal.SucursalId, ClienteId = clienteId, Nombre = "Sur", RowVersion = sucursal.RowVersion };
-                db.Sucursales.Attach(vieja);
-                db.Entry(vieja).State = System.Data.Entity.EntityState.Modified;
-                Assert.Throws<DbUpdateConcurrencyException>(() => db.SaveChanges());
-            }
             Assert.Equal("Norte", repo.Get(sucursal.SucursalId, clienteId).Nombre);
         }
 

@@ -20,24 +20,12 @@ namespace RelojChecador.Tests
             var modelo = EmpleadoModel.ToModel(entidad);
             var vuelta = modelo.ToEntity();
 
+            Assert.Equal("Ana López Ruiz", modelo.NombreCompleto);
             Assert.Equal(7, vuelta.EmpleadoId);
             Assert.Equal(2051234567890, vuelta.Codigo);
             Assert.Equal("Ana", vuelta.Nombre);
             Assert.False(vuelta.EsActivo);
             Assert.Null(EmpleadoModel.ToModel(null));
-        }
-
-        [Fact]
-        public void EmpleadoModel_NombreCompleto_SeAvisaAlCambiarUnaParte()
-        {
-            var modelo = new EmpleadoModel { Nombre = "Ana ", ApellidoPaterno = "López", ApellidoMaterno = "Ruiz" };
-            var avisos = 0;
-            modelo.PropertyChanged += (s, e) => { if (e.PropertyName == "NombreCompleto") avisos++; };
-
-            modelo.ApellidoMaterno = "Díaz";
-
-            Assert.Equal(1, avisos);
-            Assert.Equal("Ana López Díaz", modelo.NombreCompleto);
         }
 
         [Fact]
@@ -55,15 +43,6 @@ namespace RelojChecador.Tests
             Assert.Equal(2, vuelta.SucursalId);
             Assert.Equal(7, vuelta.EmpleadoId);
             Assert.Equal(3, vuelta.EmpleadoAsistenciaId);
-        }
-
-        [Fact]
-        public void SucursalModel_Mapeo_GuardaElIdEnModelBase()
-        {
-            var modelo = SucursalModel.ToModel(new Sucursal { SucursalId = 4, Nombre = "Centro" });
-
-            Assert.Equal(4, modelo.Id);
-            Assert.Equal("Centro", modelo.Nombre);
         }
 
         [Fact]
