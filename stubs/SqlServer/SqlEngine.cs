@@ -32,20 +32,14 @@ namespace SqlServerStandIn
         public SqlEngine(ServerSettings settings, string database)
         {
             _settings = settings;
-            Open(database);
+            _database = database;
+            _db = Connect(settings, database);
         }
 
         public static string PathOf(ServerSettings settings, string database) => Path.Combine(settings.DataFolder, database + ".db");
 
         public static bool DatabaseExists(ServerSettings settings, string database) =>
             string.Equals(database, "master", StringComparison.OrdinalIgnoreCase) || File.Exists(PathOf(settings, database));
-
-        private void Open(string database)
-        {
-            _db?.Dispose();
-            _database = database;
-            _db = Connect(_settings, database);
-        }
 
         private static SqliteConnection Connect(ServerSettings settings, string database)
         {

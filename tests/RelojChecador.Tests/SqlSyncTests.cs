@@ -118,10 +118,11 @@ namespace RelojChecador.Tests
             var segunda = e.Sincronizar();
             var tercera = e.Sincronizar();
 
-            Assert.StartsWith("Sincronizados 3 registros el ", primera[0]);
-            Assert.EndsWith(" CommonDownloadScope", primera[0]);
+            const string cabeza = "Sincronizados 3 registros el ", cola = " CommonDownloadScope";
+            Assert.StartsWith(cabeza, primera[0]);
+            Assert.EndsWith(cola, primera[0]);
             // ShowStatistics: the applied count, then the session's start time.
-            Assert.InRange(DateTime.Parse(primera[0].Substring(29, primera[0].Length - 29 - 20)), antes, DateTime.Now);
+            Assert.InRange(DateTime.Parse(primera[0].Substring(cabeza.Length, primera[0].Length - cabeza.Length - cola.Length)), antes, DateTime.Now);
             Assert.StartsWith("Sincronizados 1 registros", primera[1]);
             Assert.EndsWith(e.ClienteId + "_DownloadScope", primera[1]);
             Assert.StartsWith("Sincronizados 2 registros", primera[2]);
