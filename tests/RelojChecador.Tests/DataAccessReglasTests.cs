@@ -95,6 +95,7 @@ namespace RelojChecador.Tests
 
             Assert.Equal(empleado.EmpleadoId, repo.Get_ByUserPassword("lgarcia", "Reloj2026", clienteId).EmpleadoId);
             Assert.Null(repo.Get_ByUserPassword("lgarcia", "otra", clienteId));
+            Assert.Null(repo.Get_ByUserPassword("lgarcia", "reloj2026", clienteId));
             Assert.Null(repo.Get_ByUserPassword("otro", "Reloj2026", clienteId));
         }
 

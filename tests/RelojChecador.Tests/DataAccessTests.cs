@@ -110,6 +110,9 @@ namespace RelojChecador.Tests
             Assert.Equal(empleado.EmpleadoId, repo.Get_CodigoGafet(empleado.Codigo.Value, clienteId).EmpleadoId);
             Assert.Equal(empleado.EmpleadoId, repo.Get_ByUserPassword("jperez", "Secreta1", clienteId).EmpleadoId);
             Assert.Single(repo.GetAllAsync(clienteId).Result);
+
+            var huellaId = repo.SaveAsync(new Empleado { Nombre = "Luis", HuellaDigital1 = new byte[] { 1, 2, 255 } }, clienteId).Result;
+            Assert.Equal(new byte[] { 1, 2, 255 }, repo.GetAsync(huellaId, clienteId).Result.HuellaDigital1);
         }
 
         [Fact]
@@ -135,6 +138,7 @@ namespace RelojChecador.Tests
             var clienteId = Datos.NuevoCliente();
             var contratoId = new ContratoRepository().SaveAsync(new Contrato { Nombre = "Mes", Duracion = 30 }, clienteId).Result;
             var empleado = Datos.NuevoEmpleado(clienteId);
+            Datos.NuevoEmpleado(clienteId, "SinContrato");
             empleado.ContratoId = contratoId;
             empleado.FechaUltimaAlta = DateTime.Today.AddDays(-25);
             new EmpleadoRepository().SaveAsync(empleado, clienteId).Wait();

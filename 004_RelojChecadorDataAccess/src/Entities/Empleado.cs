@@ -107,13 +107,12 @@ namespace RelojChecador.DataAccess.Entities
         public ICollection<EmpleadoAsistencia> Asistencias { get; set; }
 
         /// <summary>
-        /// Each slot is an array of nullable bytes, so any element may be null; code building a
-        /// template must handle that per element.
+        /// Fingerprint templates, each stored as a varbinary column.
         /// </summary>
-        public byte?[] HuellaDigital1 { get; set; }
-        public byte?[] HuellaDigital2 { get; set; }
-        public byte?[] HuellaDigital3 { get; set; }
-        public byte?[] HuellaDigital4 { get; set; }
-        public byte?[] HuellaDigital5 { get; set; }
+        public byte[] HuellaDigital1 { get; set; }
+        public byte[] HuellaDigital2 { get; set; }
+        public byte[] HuellaDigital3 { get; set; }
+        public byte[] HuellaDigital4 { get; set; }
+        public byte[] HuellaDigital5 { get; set; }
     }
 }

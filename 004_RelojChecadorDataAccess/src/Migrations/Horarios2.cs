@@ -37,7 +37,8 @@ namespace RelojChecador.DataAccess.Migrations
                     })
                 .PrimaryKey(t => t.HorarioTipoId);
             
-            AddColumn("dbo.Horario", "HorarioTipoId", c => c.Int(nullable: false));
+            // Nullable, so rows already in Horario need no HorarioTipo for the foreign key.
+            AddColumn("dbo.Horario", "HorarioTipoId", c => c.Int());
             CreateIndex("dbo.Horario", "HorarioTipoId");
             AddForeignKey("dbo.Horario", "HorarioTipoId", "dbo.HorarioTipo", "HorarioTipoId", cascadeDelete: true);
         }

@@ -62,7 +62,8 @@ namespace RelojChecador.DataAccess.Repository
                 using (AppContext db = new AppContext())
                 {
                     var datos = await db.Empleados.Include("Contrato").Where(p => p.ClienteId == clienteId && p.EsActivo.Value).ToListAsync();
-                    empleados = new List<Empleado>(datos.Where(p => p.FechaUltimaAlta.Value.AddDays(p.Contrato.Duracion.Value) <= fechaComparacion));
+                    // An employee with no contract, duration or hire date has no due date to report.
+                    empleados = new List<Empleado>(datos.Where(p => p.FechaUltimaAlta.HasValue && p.Contrato?.Duracion != null && p.FechaUltimaAlta.Value.AddDays(p.Contrato.Duracion.Value) <= fechaComparacion));
                 }
             }
             catch (Exception ex)
@@ -330,7 +331,8 @@ namespace RelojChecador.DataAccess.Repository
             {
                 using (AppContext db = new AppContext())
                 {
-                    return db.Empleados.Where(p => String.Compare(p.Usuario, usuario, false) == 0 && String.Compare(p.Contrasenia, password, true) == 0 && p.ClienteId == clienteId).FirstOrDefault();
+                    // The password is compared here, case-sensitively, since the server's collation ignores case.
+                    return db.Empleados.Where(p => String.Compare(p.Usuario, usuario, false) == 0 && p.ClienteId == clienteId).AsEnumerable().FirstOrDefault(p => p.Contrasenia == password);
                 }
             }
             catch (Exception ex)
