@@ -283,9 +283,9 @@ namespace RelojChecador.SyncFramework
 
             try
             {
-                // Procedure creation is skipped and bulk procedures are selected, which shapes the
-                // script that Script() produces below.
-                scopeProvisioning.SetCreateProceduresDefault(DbSyncCreationOption.Skip);
+                // Procedures are created and bulk procedures are selected, which shapes the script
+                // that Script() produces below: it recreates what the drops below remove.
+                scopeProvisioning.SetCreateProceduresDefault(DbSyncCreationOption.CreateOrUseExisting);
                 scopeProvisioning.SetUseBulkProceduresDefault(true);
 
                 var strScript = scopeProvisioning.Script();

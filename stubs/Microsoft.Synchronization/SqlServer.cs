@@ -140,7 +140,7 @@ namespace Microsoft.Synchronization.Data.SqlServer
 
         /// <summary>
         /// The T-SQL that Apply runs, in batches separated by GO: the scope tables, the tables this
-        /// side lacks, the per-table objects, then the scope's rows between "-- BEGIN Add scope"
+        /// side lacks, the per-table objects (unless procedures are skipped), then the scope's rows between "-- BEGIN Add scope"
         /// and "-- END Add Scope", and last the UPDATE that marks its configuration complete.
         /// </summary>
         public string Script()
@@ -165,6 +165,7 @@ namespace Microsoft.Synchronization.Data.SqlServer
                     sb.AppendLine("IF OBJECT_ID(N'[dbo].[" + bare + "]') IS NULL CREATE TABLE [dbo].[" + bare + "] (" + string.Join(", ", columns) + ", CONSTRAINT [PK_dbo." + bare + "] PRIMARY KEY (" + key + "))");
                     sb.AppendLine("GO");
                 }
+                if (CreateProceduresDefault == DbSyncCreationOption.Skip) continue;
                 foreach (var name in Procedures)
                 {
                     sb.AppendLine("IF OBJECT_ID(N'[" + bare + "_" + name + "]') IS NULL EXEC ('CREATE PROCEDURE [" + bare + "_" + name + "] AS SELECT 0')");

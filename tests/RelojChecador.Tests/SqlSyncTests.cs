@@ -183,6 +183,8 @@ namespace RelojChecador.Tests
             Assert.True(e.Sync.UpdateScope(ref provision, e.ClienteId + "_" + e.Sync.DownloadFrequentlyScopeVersion_1_0, e.Local));
             Assert.True(e.Sync.UpdateScope(ref provision, e.ClienteId + "_" + e.Sync.DownloadFrequentlyScopeVersion_1_0, e.Local));
             Assert.Equal(4, Escenario.Contar(e.Local, "SELECT COUNT(*) FROM scope_info"));
+            // The per-table procedures that UpdateScope drops are there again.
+            Assert.Equal(1, Escenario.Contar(e.Local, "SELECT COUNT(OBJECT_ID(N'[Sucursal_selectchanges]'))"));
             Assert.False(e.Sync.UpdateScope(ref provision, "NoExiste", e.Local + ";Connect Timeout=2;Password=mala"));
         }
 
