@@ -283,11 +283,16 @@ namespace RelojChecador.Sync.App
         }
 
         /// <summary>
-        /// Both buttons are hidden first so neither stays visible if the lookup throws. With no
-        /// account, the label and buttons are only updated when called on the UI thread.
+        /// Both buttons are hidden first so neither stays visible if the lookup throws. Called from
+        /// the worker, it runs on the UI thread, which owns the label and buttons.
         /// </summary>
         private void GetCurrentAccount()
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new Action(GetCurrentAccount));
+                return;
+            }
             try
             {
                 asociarCuentaButton.Visible = false;
@@ -474,29 +479,51 @@ namespace RelojChecador.Sync.App
             }
             catch (SqlException ex)
             {
-                eventosGridView.Rows.Add(DateTime.Now, ex.ToString());
+                if (this.InvokeRequired)
+                {
+                    this.Invoke(new Action(() => { eventosGridView.Rows.Add(DateTime.Now, ex.ToString()); }));
+                }
+                else
+                {
+                    eventosGridView.Rows.Add(DateTime.Now, ex.ToString());
+                }
                 // The first two characters are dropped to get the instance name. For example
                 // ".\SQLEXPRESS" gives the service "MSSQL$SQLEXPRESS". The service is started only
                 // if it is stopped or stopping. Starting it may throw, for lack of rights or an
-                // unknown service, and that lands in the catch below.
-                if (!string.IsNullOrEmpty(Properties.Settings.Default.ServerBd) && Properties.Settings.Default.ServerBd.Contains(".\\"))
+                // unknown service, and that is caught below.
+                try
                 {
-                    var serverConectionNameService = Properties.Settings.Default.ServerBd.Substring(2);
-                    serverConectionNameService = "MSSQL$" + serverConectionNameService;
-                    ServiceController sc = new ServiceController(serverConectionNameService);
-
-                    if (sc.Status == ServiceControllerStatus.Stopped || sc.Status == ServiceControllerStatus.StopPending)
+                    if (!string.IsNullOrEmpty(Properties.Settings.Default.ServerBd) && Properties.Settings.Default.ServerBd.Contains(".\\"))
                     {
-                        sc.Start();
+                        var serverConectionNameService = Properties.Settings.Default.ServerBd.Substring(2);
+                        serverConectionNameService = "MSSQL$" + serverConectionNameService;
+                        using (ServiceController sc = new ServiceController(serverConectionNameService))
+                        {
+                            if (sc.Status == ServiceControllerStatus.Stopped || sc.Status == ServiceControllerStatus.StopPending)
+                            {
+                                sc.Start();
 
-                        if (this.InvokeRequired)
-                        {
-                            this.Invoke(new Action(() => { eventosGridView.Rows.Add(DateTime.Now, "Se inicio correctamente el servicio de la base de datos"); }));
+                                if (this.InvokeRequired)
+                                {
+                                    this.Invoke(new Action(() => { eventosGridView.Rows.Add(DateTime.Now, "Se inicio correctamente el servicio de la base de datos"); }));
+                                }
+                                else
+                                {
+                                    eventosGridView.Rows.Add(DateTime.Now, "Se inicio correctamente el servicio de la base de datos");
+                                }
+                            }
                         }
-                        else
-                        {
-                            eventosGridView.Rows.Add(DateTime.Now, "Se inicio correctamente el servicio de la base de datos");
-                        }
+                    }
+                }
+                catch (Exception exServicio)
+                {
+                    if (this.InvokeRequired)
+                    {
+                        this.Invoke(new Action(() => { eventosGridView.Rows.Add(DateTime.Now, exServicio.ToString()); }));
+                    }
+                    else
+                    {
+                        eventosGridView.Rows.Add(DateTime.Now, exServicio.ToString());
                     }
                 }
             }
@@ -763,14 +790,15 @@ namespace RelojChecador.Sync.App
 
                     var sqlSync = new SqlSync(cloudString, localString);
                     // The order matters: scope templates first, then the client's scopes from
-                    // those templates, then the local scopes for the same client.
-                    sqlSync.CreateScopeTemplates();
-                    sqlSync.CreateScopesForClientId(_currentAccount.ClienteId);
-                    sqlSync.CreateLocalScopes(_currentAccount.ClienteId);
+                    // those templates, then the local scopes for the same client. Each step
+                    // reports a failure by its result, and the next ones are not run.
+                    var provisionado = sqlSync.CreateScopeTemplates() == 1
+                        && sqlSync.CreateScopesForClientId(_currentAccount.ClienteId)
+                        && sqlSync.CreateLocalScopes(_currentAccount.ClienteId) == 1;
 
                     this.btnProvisionar.Enabled = true;
 
-                    MessageBox.Show("Se ha provisionado correctamente");
+                    MessageBox.Show(provisionado ? "Se ha provisionado correctamente" : "No fue posible provisionar");
                 }
                 catch (Exception ex)
                 {

@@ -45,17 +45,17 @@ namespace RelojChecador.Tests
             Assert.True(condicion());
         }
 
-        private static Bandeja Iniciar()
+        private static Bandeja Iniciar(string servidor = "localhost,14330", string cadena = null)
         {
             // The local database exists before the program starts, as after Crear Base de Datos.
             using (var db = new Contexto())
             {
                 db.Database.Initialize(false);
             }
-            Ajustes.Default.ServerBd = "localhost,14330";
+            Ajustes.Default.ServerBd = servidor;
             Ajustes.Default.UsuarioBd = "sa";
             Ajustes.Default.PasswordBd = "RelojChecador.2026";
-            Ajustes.Default.ConnectionString = Datos.Cadena;
+            Ajustes.Default.ConnectionString = cadena ?? Datos.Cadena;
             Ajustes.Default.FrecuenciaSincronizacion = 30;
             return new Bandeja();
         }
@@ -132,10 +132,44 @@ namespace RelojChecador.Tests
         {
             using (var form = Iniciar())
             {
+                Llamar(form, "OnConfig");
                 Llamar(form, "OnSync");
 
                 Esperar(() => Eventos(form).Contains("Sincronización finalizada."));
                 Assert.Equal(new[] { "No se tienen ninguna cuenta asociada.", "Sincronización finalizada." }, Eventos(form));
+                // The worker's account lookup leaves the way to link one.
+                Assert.True(Campo<Button>(form, "asociarCuentaButton").Visible);
+            }
+        }
+
+        [Fact]
+        public void Sincronizar_ConElServidorCaido_RegistraLosErroresYTermina()
+        {
+            // A local named instance whose server refuses the login; starting its service fails
+            // too (no rights on Windows, not implemented under Mono). Controls touched off the UI
+            // thread throw, as under a debugger.
+            var buena = Datos.Cadena;
+            var cadena = new System.Data.SqlClient.SqlConnectionStringBuilder(buena) { Password = "mala" }.ToString();
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                using (var form = Iniciar(@".\SQLEXPRESS", cadena))
+                {
+                    Llamar(form, "OnConfig");
+                    Llamar(form, "OnSync");
+
+                    Esperar(() => Eventos(form).Contains("Sincronización finalizada."));
+                    Assert.Contains(Eventos(form), e => e.StartsWith("System.Data.SqlClient.SqlException"));
+                    Assert.DoesNotContain(Eventos(form), e => e.StartsWith("System.InvalidOperationException"));
+                }
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+                // The program copied the failing string into this assembly's config file.
+                var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                config.ConnectionStrings.ConnectionStrings["AppContext"].ConnectionString = buena;
+                config.Save();
             }
         }
 
