@@ -18,7 +18,7 @@ namespace RelojChecador.Logger
                 // Appends to LogFile.txt in the application's base directory, creating the file if
                 // it does not exist.
                 sw = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + "\\" + "LogFile.txt", true);
-                sw.WriteLine(DateTime.Now.ToString() + ": " + ex.Source.ToString().Trim() + ": " + ex.ToString().Trim());
+                sw.WriteLine(DateTime.Now.ToString() + ": " + ex.Source?.Trim() + ": " + ex.ToString().Trim());
                 sw.Flush();
                 sw.Close();
 

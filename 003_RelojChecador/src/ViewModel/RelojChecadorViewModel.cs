@@ -628,6 +628,10 @@ namespace RelojChecador.ViewModel
             {
                 LoadParameters();
 
+                // The timer and the time server's replies both write Hora; the lock keeps a tick
+                // from writing back a time read before a reply.
+                var horaLock = new object();
+
                 if (UseNtpServer)
                 {
                     try
@@ -637,12 +641,12 @@ namespace RelojChecador.ViewModel
                         // time as LastDateTimeChecked.
                         nptpClient.TimeReceived += ((se, ev) =>
                         {
-                            this.Hora = ev.CurrentTime.AddHours(this.UTC);
+                            lock (horaLock) { this.Hora = ev.CurrentTime.AddHours(this.UTC); }
                             Properties.Settings.Default.LastDateTimeChecked = Hora;
                             Properties.Settings.Default.Save();
                         });
                         // On a time server error the local clock is used without the UTC offset.
-                        nptpClient.ErrorOccurred += ((se, ev) => { this.Hora = DateTime.Now; });
+                        nptpClient.ErrorOccurred += ((se, ev) => { lock (horaLock) { this.Hora = DateTime.Now; } });
                         nptpClient.BeginRequestTime();
                     }
                     catch (Exception)
@@ -659,7 +663,7 @@ namespace RelojChecador.ViewModel
                 // display keeps server time instead of rereading the local clock. Elapsed runs on
                 // a thread pool thread.
                 System.Timers.Timer t = new System.Timers.Timer(1000);
-                t.Elapsed += ((s, a) => { this.Hora = this.Hora.AddSeconds(1); });
+                t.Elapsed += ((s, a) => { lock (horaLock) { this.Hora = this.Hora.AddSeconds(1); } });
                 t.Start();
 
                 _empleadoRepository = empleadoRepository;
@@ -775,25 +779,38 @@ namespace RelojChecador.ViewModel
                     }
                 }
             }
-            catch (SqlException)
+            catch (SqlException ex)
             {
                 // A local named instance written as ".\NAME" maps to the Windows service
-                // "MSSQL$NAME"; ".\SQLEXPRESS" gives "MSSQL$SQLEXPRESS".
-                if (!string.IsNullOrEmpty(this.ConnectionString))
+                // "MSSQL$NAME"; ".\SQLEXPRESS" gives "MSSQL$SQLEXPRESS". Starting it may fail (no
+                // rights, unknown service): that is logged, and startup continues.
+                try
                 {
-                    if (this.ConnectionString.Contains(@".\"))
+                    if (!string.IsNullOrEmpty(this.ConnectionString))
                     {
-                        var instaceName = this.ConnectionString.Substring(2);
-                        instaceName = "MSSQL$" + instaceName;
-
-                        ServiceController odbcService = new ServiceController(instaceName);
-
-                        if (odbcService.Status == ServiceControllerStatus.Stopped || odbcService.Status == ServiceControllerStatus.StopPending)
+                        if (this.ConnectionString.Contains(@".\"))
                         {
-                            odbcService.Start();
+                            var instaceName = this.ConnectionString.Substring(2);
+                            instaceName = "MSSQL$" + instaceName;
+
+                            using (ServiceController odbcService = new ServiceController(instaceName))
+                            {
+                                if (odbcService.Status == ServiceControllerStatus.Stopped || odbcService.Status == ServiceControllerStatus.StopPending)
+                                {
+                                    odbcService.Start();
+                                }
+                            }
                         }
                     }
                 }
+                catch (Exception exServicio)
+                {
+                    Log.WriteErrorLog(exServicio);
+                }
+                // The SQL error is shown as any other, so the kiosk does not start silently without
+                // its branches.
+                error = ex.Message;
+                MessageBox.Show($"No fue posible establecer la conexión con SQL {error}", "Error de Conexión", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
             catch (Exception ex)
             {
@@ -982,6 +999,8 @@ namespace RelojChecador.ViewModel
                         connection.Close();
                         Properties.Settings.Default.ConnectionString = this.ConnectionString;
                         Properties.Settings.Default.Save();
+                        // The AppContext string and the branches follow the saved server now.
+                        Init();
                         MessageBox.Show("Guardado con éxito", "Configuración", MessageBoxButton.OK, MessageBoxImage.Information);
                         Pantalla = Pantallas.Movimiento;
                     }
