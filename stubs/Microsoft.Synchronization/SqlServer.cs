@@ -140,8 +140,9 @@ namespace Microsoft.Synchronization.Data.SqlServer
 
         /// <summary>
         /// The T-SQL that Apply runs, in batches separated by GO: the scope tables, the tables this
-        /// side lacks, the per-table objects (unless procedures are skipped), then the scope's rows between "-- BEGIN Add scope"
-        /// and "-- END Add Scope", and last the UPDATE that marks its configuration complete.
+        /// side lacks, the per-table objects (unless procedures are skipped), then the scope's rows
+        /// between "-- BEGIN Add scope" and "-- END Add Scope", and last the UPDATE that marks its
+        /// configuration complete.
         /// </summary>
         public string Script()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -149,7 +150,7 @@ namespace RelojChecador.Tests
             // too (no rights on Windows, not implemented under Mono). Controls touched off the UI
             // thread throw, as under a debugger.
             var buena = Datos.Cadena;
-            var cadena = new System.Data.SqlClient.SqlConnectionStringBuilder(buena) { Password = "mala" }.ToString();
+            var cadena = new SqlConnectionStringBuilder(buena) { Password = "mala" }.ToString();
             Control.CheckForIllegalCrossThreadCalls = true;
             try
             {
