@@ -283,20 +283,18 @@ namespace RelojChecador.Sync.App
         }
 
         /// <summary>
-        /// Both buttons are hidden first so neither stays visible if the lookup throws. Called from
-        /// the worker, it runs on the UI thread, which owns the label and buttons.
+        /// Both buttons are hidden first so neither stays visible if the lookup throws. From the
+        /// worker, the lookup stays there and the label and buttons change on the UI thread.
         /// </summary>
         private void GetCurrentAccount()
         {
-            if (this.InvokeRequired)
-            {
-                this.Invoke(new Action(GetCurrentAccount));
-                return;
-            }
             try
             {
-                asociarCuentaButton.Visible = false;
-                desvincularCuentaButton.Visible = false;
+                EnHiloDeInterfaz(() =>
+                {
+                    asociarCuentaButton.Visible = false;
+                    desvincularCuentaButton.Visible = false;
+                });
 
                 _currentAccount = _repository.Get(connString);
                 
@@ -320,12 +318,12 @@ namespace RelojChecador.Sync.App
                 }
                 else
                 {
-                    if (!this.InvokeRequired)
+                    EnHiloDeInterfaz(() =>
                     {
                         cuentaLabel.Text = "Presione el botón para vincular una cuenta";
                         asociarCuentaButton.Visible = true;
                         desvincularCuentaButton.Visible = false;
-                    }
+                    });
                 }
             }
             catch (Exception ex)
@@ -479,14 +477,7 @@ namespace RelojChecador.Sync.App
             }
             catch (SqlException ex)
             {
-                if (this.InvokeRequired)
-                {
-                    this.Invoke(new Action(() => { eventosGridView.Rows.Add(DateTime.Now, ex.ToString()); }));
-                }
-                else
-                {
-                    eventosGridView.Rows.Add(DateTime.Now, ex.ToString());
-                }
+                EnHiloDeInterfaz(() => eventosGridView.Rows.Add(DateTime.Now, ex.ToString()));
                 // The first two characters are dropped to get the instance name. For example
                 // ".\SQLEXPRESS" gives the service "MSSQL$SQLEXPRESS". The service is started only
                 // if it is stopped or stopping. Starting it may throw, for lack of rights or an
@@ -517,14 +508,7 @@ namespace RelojChecador.Sync.App
                 }
                 catch (Exception exServicio)
                 {
-                    if (this.InvokeRequired)
-                    {
-                        this.Invoke(new Action(() => { eventosGridView.Rows.Add(DateTime.Now, exServicio.ToString()); }));
-                    }
-                    else
-                    {
-                        eventosGridView.Rows.Add(DateTime.Now, exServicio.ToString());
-                    }
+                    EnHiloDeInterfaz(() => eventosGridView.Rows.Add(DateTime.Now, exServicio.ToString()));
                 }
             }
             catch (Exception ex)
@@ -537,6 +521,22 @@ namespace RelojChecador.Sync.App
                 {
                     eventosGridView.Rows.Add(DateTime.Now, ex.ToString());
                 }
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread, which owns the controls: through Invoke from the
+        /// worker, directly otherwise (also before the window handle exists).
+        /// </summary>
+        private void EnHiloDeInterfaz(Action accion)
+        {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(accion);
+            }
+            else
+            {
+                accion();
             }
         }
 
