@@ -278,7 +278,6 @@ namespace RelojChecador.SyncFramework
         /// </summary>
         public bool UpdateScope(ref SqlSyncScopeProvisioning scopeProvisioning, string scopeName, string connectionString, bool isScopeTemplate = false)
         {
-            var strResult = string.Empty;
             bool result = false;
 
             try
@@ -419,8 +418,6 @@ namespace RelojChecador.SyncFramework
                         {
                             if (a.Conflict.Type == DbConflictType.LocalInsertRemoteInsert)
                             {
-                                var rateColumnValues = a.Conflict.RemoteChange.Rows[0];
-
                                 a.Action = ApplyAction.RetryWithForceWrite;
 
                             }
@@ -435,8 +432,6 @@ namespace RelojChecador.SyncFramework
                         {
                             if (a.Conflict.Type == DbConflictType.LocalInsertRemoteInsert)
                             {
-                                var rateColumnValues = a.Conflict.RemoteChange.Rows[0];
-
                                 a.Action = ApplyAction.RetryWithForceWrite;
                             }
                             else
@@ -470,13 +465,10 @@ namespace RelojChecador.SyncFramework
         /// </summary>
         public string ShowStatistics(SyncOperationStatistics syncStats)
         {
-            var ret = string.Empty;
-
             int totalChangesUploaded = syncStats.UploadChangesApplied;
             int totalChangesDownloaded = syncStats.DownloadChangesApplied;
 
-            return ret +
-            string.Format("Sincronizados {0} registros el {1}",
+            return string.Format("Sincronizados {0} registros el {1}",
             (totalChangesUploaded + totalChangesDownloaded).ToString(),
             syncStats.SyncStartTime.ToString());
         }

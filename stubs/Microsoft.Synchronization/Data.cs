@@ -2,7 +2,6 @@
 // and the conflict types of Microsoft.Synchronization.Data that SqlSync calls.
 using System;
 using System.Collections.ObjectModel;
-using System.Data;
 using System.Linq;
 
 namespace Microsoft.Synchronization.Data
@@ -59,7 +58,6 @@ namespace Microsoft.Synchronization.Data
     public class DbSyncConflict
     {
         public DbConflictType Type { get; set; }
-        public DataTable RemoteChange { get; set; }
     }
 
     public class DbApplyChangeFailedEventArgs : EventArgs

@@ -531,9 +531,7 @@ namespace Microsoft.Synchronization.Data.SqlServer
                             continue;
                         }
                         if (columns.All(c => Same(row[c.UnquotedName], current.Rows[0][c.UnquotedName]))) continue;
-                        var remote = rows.Clone();
-                        remote.ImportRow(row);
-                        var action = destination.OnApplyChangeFailed(new DbSyncConflict { Type = DbConflictType.LocalUpdateRemoteUpdate, RemoteChange = remote });
+                        var action = destination.OnApplyChangeFailed(new DbSyncConflict { Type = DbConflictType.LocalUpdateRemoteUpdate });
                         if (action == ApplyAction.RetryWithForceWrite)
                         {
                             Write(destination.Connection, table, columns, keys, row, true);
