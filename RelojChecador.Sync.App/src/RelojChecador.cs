@@ -23,7 +23,7 @@ namespace RelojChecador.Sync.App
     /// </summary>
     public class RelojChecador : Form
     {
-        private BackgroundWorker _bwDownloadScope = new BackgroundWorker();
+        private BackgroundWorker _bwSync = new BackgroundWorker();
         private _CurrentAccountInfo _currentAccount;
         private _ICurrentAccountInfoRepository _repository = new _CurrentAccountInfoRepository();
         private SqlSync SqlSync;
@@ -94,11 +94,11 @@ namespace RelojChecador.Sync.App
 
                 // The worker is shared by the timer, the Sincronizar button and OnSync. Every
                 // start goes through an IsBusy check so only one sync runs at a time.
-                this._bwDownloadScope.WorkerSupportsCancellation = true;
+                this._bwSync.WorkerSupportsCancellation = true;
                 // RunWorkerCompleted fires even when DoWork caught an error. That makes it the
                 // single place where the buttons disabled at the start of a sync are enabled
                 // again.
-                this._bwDownloadScope.RunWorkerCompleted += new RunWorkerCompletedEventHandler((s, a) =>
+                this._bwSync.RunWorkerCompleted += new RunWorkerCompletedEventHandler((s, a) =>
                  {
                      if (this.InvokeRequired)
                      {
@@ -118,7 +118,7 @@ namespace RelojChecador.Sync.App
                          desvincularCuentaButton.Enabled = true;
                      }
                  });
-                this._bwDownloadScope.DoWork += new DoWorkEventHandler((s, a) =>
+                this._bwSync.DoWork += new DoWorkEventHandler((s, a) =>
                  {
                      try
                      {
@@ -233,9 +233,9 @@ namespace RelojChecador.Sync.App
                 // is needed because RunWorkerAsync throws if the worker is still running.
                 _timer.Tick += new EventHandler((s, a) =>
                 {
-                    if (!this._bwDownloadScope.IsBusy)
+                    if (!this._bwSync.IsBusy)
                     {
-                        this._bwDownloadScope.RunWorkerAsync();
+                        this._bwSync.RunWorkerAsync();
                     }
                 });
                 _timer.Start();
@@ -276,9 +276,9 @@ namespace RelojChecador.Sync.App
 
         private void OnSync(object sender, EventArgs e)
         {
-            if (!this._bwDownloadScope.IsBusy)
+            if (!this._bwSync.IsBusy)
             {
-                this._bwDownloadScope.RunWorkerAsync();
+                this._bwSync.RunWorkerAsync();
             }
         }
 
@@ -379,9 +379,9 @@ namespace RelojChecador.Sync.App
         /// </summary>
         private void sincronizarButton_Click(object sender, EventArgs e)
         {
-            if (!this._bwDownloadScope.IsBusy)
+            if (!this._bwSync.IsBusy)
             {
-                this._bwDownloadScope.RunWorkerAsync();
+                this._bwSync.RunWorkerAsync();
                 sincronizarButton.Enabled = false;
                 clearGridViewButton.Enabled = false;
                 desvincularCuentaButton.Enabled = false;
@@ -430,9 +430,9 @@ namespace RelojChecador.Sync.App
         /// </summary>
         private void OnExit(object sender, EventArgs e)
         {
-            if (_bwDownloadScope.IsBusy)
+            if (_bwSync.IsBusy)
             {
-                _bwDownloadScope.CancelAsync();
+                _bwSync.CancelAsync();
             }
             _allowClose = true;
             _timer.Stop();
@@ -553,7 +553,7 @@ namespace RelojChecador.Sync.App
                     txtServidor.Text = Properties.Settings.Default.ServerBd;
                     txtUsuario.Text = Properties.Settings.Default.UsuarioBd;
                     txtContraseña.Text = Properties.Settings.Default.PasswordBd;
-                    frecuenciaValue.Value = (decimal)Properties.Settings.Default.FrecuenciaSincronizacion;
+                    frecuenciaValue.Value = Properties.Settings.Default.FrecuenciaSincronizacion;
                     deshabilitarCambioFechaHoraCheckBox.Checked = Properties.Settings.Default.DeshabilitarCambioFechaHora;
                     IsTrustedConnectionCheckBox.Checked = Properties.Settings.Default.IsTrustedConnection;
                     connString = Properties.Settings.Default.ConnectionString;
@@ -564,7 +564,7 @@ namespace RelojChecador.Sync.App
                 txtServidor.Text = Properties.Settings.Default.ServerBd;
                 txtUsuario.Text = Properties.Settings.Default.UsuarioBd;
                 txtContraseña.Text = Properties.Settings.Default.PasswordBd;
-                frecuenciaValue.Value = (decimal)Properties.Settings.Default.FrecuenciaSincronizacion;
+                frecuenciaValue.Value = Properties.Settings.Default.FrecuenciaSincronizacion;
                 deshabilitarCambioFechaHoraCheckBox.Checked = Properties.Settings.Default.DeshabilitarCambioFechaHora;
                 IsTrustedConnectionCheckBox.Checked = Properties.Settings.Default.IsTrustedConnection;
                 connString = Properties.Settings.Default.ConnectionString;
