@@ -793,11 +793,11 @@ namespace RelojChecador.ViewModel
                             var instaceName = this.ConnectionString.Substring(2);
                             instaceName = "MSSQL$" + instaceName;
 
-                            using (ServiceController odbcService = new ServiceController(instaceName))
+                            using (ServiceController sqlService = new ServiceController(instaceName))
                             {
-                                if (odbcService.Status == ServiceControllerStatus.Stopped || odbcService.Status == ServiceControllerStatus.StopPending)
+                                if (sqlService.Status == ServiceControllerStatus.Stopped || sqlService.Status == ServiceControllerStatus.StopPending)
                                 {
-                                    odbcService.Start();
+                                    sqlService.Start();
                                 }
                             }
                         }
@@ -903,7 +903,7 @@ namespace RelojChecador.ViewModel
                     // Movement type 1 is entry and 2 is exit. A null Sucursal throws here and ends
                     // in the catch below, which asks for a new scan.
                     result = _emAsisRepository.RegistrarEntradaSalida(empleado, this.Sucursal.SucursalId, this.SucursalDbId, HoraChecada,
-                                                                       (EsEntradaEmpleado) ? 1 : 2, ClienteId);
+                                                                       (int)(EsEntradaEmpleado ? Tipo.Entrada : Tipo.Salida), ClienteId);
                 }
 
                 // result stays 0 when the employee is not found or the repository reports nothing
