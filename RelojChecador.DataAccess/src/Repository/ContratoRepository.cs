@@ -28,21 +28,21 @@ namespace RelojChecador.DataAccess.Repository
                 {
                     // Filtering on ClienteId keeps one client from editing another's contract. A
                     // mismatch inserts a new contract instead.
-                    var existeMes = await (from p in db.Contratos
+                    var existeContrato = await (from p in db.Contratos
                                            where p.ContratoId == contrato.ContratoId
                                            && p.ClienteId == clienteId
                                            select p).FirstOrDefaultAsync();
 
-                    if (existeMes != null)
+                    if (existeContrato != null)
                     {
-                        existeMes.Nombre = contrato.Nombre;
-                        existeMes.Duracion = contrato.Duracion;
+                        existeContrato.Nombre = contrato.Nombre;
+                        existeContrato.Duracion = contrato.Duracion;
                         // Copying EsEliminado lets a save restore a soft-deleted contract or
                         // delete it.
-                        existeMes.EsEliminado = contrato.EsEliminado;
+                        existeContrato.EsEliminado = contrato.EsEliminado;
 
-                        db.Contratos.Attach(existeMes);
-                        db.Entry(existeMes).State = System.Data.Entity.EntityState.Modified;
+                        db.Contratos.Attach(existeContrato);
+                        db.Entry(existeContrato).State = System.Data.Entity.EntityState.Modified;
                     }
                     else
                     {
@@ -74,16 +74,16 @@ namespace RelojChecador.DataAccess.Repository
             {
                 using (AppContext db = new AppContext())
                 {
-                    var existeMes = await (from p in db.Contratos
+                    var existeContrato = await (from p in db.Contratos
                                            where p.ContratoId == id
                                            && p.ClienteId == clienteId
                                            select p).FirstOrDefaultAsync();
 
-                    if (existeMes != null)
+                    if (existeContrato != null)
                     {
-                        existeMes.EsEliminado = true;
-                        db.Contratos.Attach(existeMes);
-                        db.Entry(existeMes).State = System.Data.Entity.EntityState.Modified;
+                        existeContrato.EsEliminado = true;
+                        db.Contratos.Attach(existeContrato);
+                        db.Entry(existeContrato).State = System.Data.Entity.EntityState.Modified;
                     }
                     // When no match is found nothing is tracked, SaveChanges returns 0, and the
                     // method returns 0.

@@ -103,8 +103,7 @@ namespace RelojChecador.DataAccess.Repository
                         throw new NullReferenceException("El empleado no se encuentra registrado en el sistema");
                     }
 
-                    EmpleadoAsistencia entry = null;
-                    entry = new EmpleadoAsistencia()
+                    EmpleadoAsistencia entry = new EmpleadoAsistencia()
                     {
                         EmpleadoId = empleado.EmpleadoId,
                         SucursalId = sucursalId,

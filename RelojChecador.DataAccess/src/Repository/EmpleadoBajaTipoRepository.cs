@@ -69,11 +69,11 @@ namespace RelojChecador.DataAccess.Repository
                         tipo.IsDeleted = false;
                         db.EmpleadoBajaTipos.Add(tipo);
                     }
-                    int id = await db.SaveChangesAsync();
+                    int registros = await db.SaveChangesAsync();
                     // SaveChangesAsync returns the count of written rows, not a key; after Add the
                     // generated key is copied back into tipo, while on update the caller's id is
                     // returned.
-                    result = id > 0 ? tipo.EmpleadoBajaTipoId : 0; 
+                    result = registros > 0 ? tipo.EmpleadoBajaTipoId : 0; 
                 }
             }
             catch (Exception ex)

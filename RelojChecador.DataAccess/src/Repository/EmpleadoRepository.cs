@@ -246,8 +246,8 @@ namespace RelojChecador.DataAccess.Repository
                         db.Empleados.Add(em);
                     }
 
-                    var obj = await db.SaveChangesAsync();
-                    result = obj > 0 ? em.EmpleadoId : 0;
+                    var registros = await db.SaveChangesAsync();
+                    result = registros > 0 ? em.EmpleadoId : 0;
                 }
             }
             catch (Exception ex)
@@ -298,8 +298,8 @@ namespace RelojChecador.DataAccess.Repository
 
                     db.Empleados.Attach(current);
                     db.Entry(current).State = System.Data.Entity.EntityState.Modified;
-                    var obj = await db.SaveChangesAsync();
-                    result = obj > 0 ? id : 0;
+                    var registros = await db.SaveChangesAsync();
+                    result = registros > 0 ? id : 0;
                 }
             }
             catch (Exception ex)
@@ -311,12 +311,11 @@ namespace RelojChecador.DataAccess.Repository
 
         private Int32 _checksum_ean13(string data)
         {
-            string dc = data;
             Int32 par = 0;
             Int32 v = 0;
-            for (int i = dc.Length; i >= 1; i--)
+            for (int i = data.Length; i >= 1; i--)
             {
-                v = Convert.ToInt32(dc.Substring(i - 1, 1));
+                v = Convert.ToInt32(data.Substring(i - 1, 1));
                 if (i % 2 == 0)
                     par += v * 3;
                 else

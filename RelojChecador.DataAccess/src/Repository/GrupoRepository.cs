@@ -35,8 +35,8 @@ namespace RelojChecador.DataAccess.Repository
                         db.Grupos.Add(grupo);
                     }
 
-                    var obj = await db.SaveChangesAsync();
-                    result = obj > 0 ? grupo.GrupoId : 0;
+                    var registros = await db.SaveChangesAsync();
+                    result = registros > 0 ? grupo.GrupoId : 0;
                 }
             }
             catch (Exception ex)
@@ -61,9 +61,9 @@ namespace RelojChecador.DataAccess.Repository
                         db.Entry(current).State = System.Data.Entity.EntityState.Modified;
                     }
 
-                    var obj = await db.SaveChangesAsync();
+                    var registros = await db.SaveChangesAsync();
 
-                    result = obj > 0 ? id : 0;
+                    result = registros > 0 ? id : 0;
                 }
             }
             catch (Exception ex)

@@ -93,10 +93,10 @@ namespace RelojChecador.DataAccess.Repository
                         db.HorarioDetalles.Add(detalle);
                     }
 
-                    var lastId = await db.SaveChangesAsync();
+                    var registros = await db.SaveChangesAsync();
                     // Returns the id only when SaveChanges wrote at least one row; zero means
                     // nothing was saved or an error occurred.
-                    result = lastId > 0 ? detalle.HorarioDetalleId : 0;
+                    result = registros > 0 ? detalle.HorarioDetalleId : 0;
                 }
             }
             catch (Exception ex)

@@ -95,10 +95,10 @@ namespace RelojChecador.DataAccess.Repository
                         db.Horarios.Add(horario);
                     }
 
-                    var lastId = await db.SaveChangesAsync();
+                    var registros = await db.SaveChangesAsync();
                     // After an insert, Entity Framework fills HorarioId with the generated key, so
                     // the new id is returned.
-                    result = lastId > 0 ? horario.HorarioId : 0;
+                    result = registros > 0 ? horario.HorarioId : 0;
                 }
             }
             catch (Exception ex)
@@ -130,10 +130,10 @@ namespace RelojChecador.DataAccess.Repository
                         db.Entry(item).State = EntityState.Modified;
                     }
 
-                    var lastId = await db.SaveChangesAsync();
+                    var registros = await db.SaveChangesAsync();
                     // Returns zero when the id is unknown for this client, because nothing was
                     // saved.
-                    result = lastId > 0 ? id : 0;
+                    result = registros > 0 ? id : 0;
                 }
             }
             catch (Exception ex)

@@ -79,8 +79,8 @@ namespace RelojChecador.DataAccess.Repository
                         db.Puestos.Add(puesto);
                     }
 
-                    var lastId = await db.SaveChangesAsync();
-                    result = lastId > 0 ? puesto.PuestoId : 0;
+                    var registros = await db.SaveChangesAsync();
+                    result = registros > 0 ? puesto.PuestoId : 0;
                 }
             }
             catch (Exception ex)

@@ -133,9 +133,9 @@ namespace RelojChecador.DataAccess.Repository
                         db.Sucursales.Add(suc);
                     }
 
-                    var lastId = await db.SaveChangesAsync();
+                    var registros = await db.SaveChangesAsync();
                     // Returns the saved id only when at least one row was written, otherwise zero.
-                    result = lastId > 0 ? suc.SucursalId : 0;
+                    result = registros > 0 ? suc.SucursalId : 0;
                 }
             }
             catch (Exception ex)
